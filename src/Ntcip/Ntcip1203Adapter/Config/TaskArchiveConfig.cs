@@ -1,0 +1,13 @@
+using Braroro.Elvovia.TC.Libs.Abstractions.Config;
+using Braroro.Elvovia.TC.Libs.Abstractions.Util;
+
+namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Config
+{
+    [ConfigSection("TaskArchive")]
+    public class TaskArchiveConfig : ITaskArchiveConfig
+    {
+        public bool Enabled { get; set; }
+        public TimerOptions Timer { get; set; }
+        public int[] SubSystemIdList { get; set; }
+    }
+}

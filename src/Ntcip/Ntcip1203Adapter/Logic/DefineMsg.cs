@@ -1,0 +1,11 @@
+using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.DTO;
+
+namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
+{
+    public class DefineMsg
+    {
+        public ushort MessageCRC { get; set; }
+        public int DmsMessageNumberToActivate { get; set; }
+        public bool MessageDefined { get; set; }
+    }
+}

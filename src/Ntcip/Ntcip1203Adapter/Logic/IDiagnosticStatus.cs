@@ -1,0 +1,7 @@
+namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
+{
+    public interface IDiagnosticStatus
+    {
+        void GetDiagnostic();
+    }
+}

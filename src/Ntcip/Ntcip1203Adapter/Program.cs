@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
+using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter;
+
+namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter
+{
+	public static class Program
+	{
+		public static async Task Main(string[] args) => await ServiceProgram.Main(DependencyFactory.Instance, args);
+	}
+}
