@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 {
-    public class GraphicsAndFonts : Interfaces.IGraphicsAndFonts
+    public class GraphicsAndFonts : IGraphicsAndFonts
     {
         private DMSGraphic dMSGraphic;
         private DMSMessage dMSMessage;

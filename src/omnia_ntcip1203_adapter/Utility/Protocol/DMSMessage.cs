@@ -391,7 +391,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 				);
 				sbLog.AppendLine(string.Format("activationString: {0}",activationString));
 
-				if (memoryType == (int)EnumDmsMemoryType.blankMsg)
+				if (memoryType == (int)EnumDmsMessageMemoryType.blank)
 				{
                     sbLog.AppendLine(string.Format("BLANK. Activation parameters are: {0}",activationString));
 				}
@@ -444,7 +444,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 				hexString += dmsMessageReserved;
 
 
-				if (memoryType == (int)EnumDmsMemoryType.blankMsg)
+				if (memoryType == (int)EnumDmsMessageMemoryType.blank)
 				{
 					sbLog.AppendLine(string.Format("BLANK. dmsActivateMessage.0 activation string is {0}",hexString));
 				}

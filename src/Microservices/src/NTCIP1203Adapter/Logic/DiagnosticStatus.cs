@@ -2,8 +2,6 @@ using Braroro.Elvovia.TC.Libs.Abstractions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.DataModels.Adapters;
-using Braroro.Elvovia.TC.Libs.DataModels.Network;
-using Braroro.Elvovia.TC.Libs.DataModels.Runtime.Assets;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.AlarmManagerClient;
@@ -439,7 +437,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     {
                                         for (int auxCntTemp = 1; auxCntTemp <= dmsTempSensorStatus_Cnt; auxCntTemp++)
                                         {
-                                            string curTempSensorIndex = ".1.3.6.1.4.1.1206.4.2.3.9.7.36.1.2." + auxCntTemp.ToString();
+                                            string curTempSensorIndex = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.2." + auxCntTemp.ToString();
                                             string curTempSensorStatusDescr = dmsParametersOIDs[curTempSensorIndex];
                                             string curTempSensorStatusOid = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.8." + auxCntTemp.ToString();
                                             string curTempSensorStatus = dmsParametersOIDs[curTempSensorStatusOid];

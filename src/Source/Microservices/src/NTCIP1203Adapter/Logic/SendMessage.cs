@@ -103,7 +103,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         string strModuleMessageMULTIString = parameter?.Value?.ToString();
                         string strModuleMessageMULTIStringGraphicResolved = "";
 
-                        if (module.SignModuleType == (int)DmsSignType.Limited)
+                        if (module.SignModuleType == (int)EnumSignModuleType.limited)
                         {
                             strModuleMessageMULTIStringGraphicResolved = ResolveGraphicIndexesOnLimitedSignModule(sign, module, strModuleMessageMULTIString);
                         }
@@ -150,7 +150,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                         if (ms != strModuleMessageMULTIString)
                         {
-                            if (module.SignModuleType == (int)DmsSignType.Limited)
+                            if (module.SignModuleType == (int)EnumSignModuleType.limited)
                             {
                                 messageDefined = RetrievePermanentMessageData(sign, module, strModuleMessageMULTIString, out messageCRC, out dmsMessageNumberToActivate);
                             }
@@ -215,7 +215,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 if (definedMessage.MessageCRC > 0 && definedMessage.DmsMessageNumberToActivate > 0)
                                 {
                                     var messageMemoryType = EnumDmsMessageMemoryType.changeable;
-                                    if (module.SignModuleType == (int)DmsSignType.Limited)
+                                    if (module.SignModuleType == (int)EnumSignModuleType.limited)
                                     {
                                         messageMemoryType = EnumDmsMessageMemoryType.permanent;
                                     }
@@ -695,10 +695,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     m1.Add("1.3.6.1.4.1.1206.4.2.3.5.8.1.2");
                     m1.Add("1.3.6.1.4.1.1206.4.2.3.5.8.1.3");
 
-                    utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, m1, null, definedMessages, out dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES, out invalidArgument_OK);
+                    utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, m1, (int)EnumDmsMessageMemoryType.permanent, loop, out dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES, out invalidArgument_OK);
 
-                    int dmsMessageNumber = int.Parse(dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES["1.3.6.1.4.1.1206.4.2.3.5.8.1.2"]);
-                    var multiChange = dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES["1.3.6.1.4.1.1206.4.2.3.5.8.1.3"];
+                    int dmsMessageNumber = int.Parse(dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES[$"1.3.6.1.4.1.1206.4.2.3.5.8.1.2.{(int)EnumDmsMessageMemoryType.permanent}.{loop}"]);
+                    var multiChange = dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES[$"1.3.6.1.4.1.1206.4.2.3.5.8.1.3.{(int)EnumDmsMessageMemoryType.permanent}.{loop}"];
 
                     if (multiChange == strSignMessageMULTIString)
                     {

@@ -1,4 +1,3 @@
-using Braroro.Elvovia.TC.Libs.Messaging.Kafka.Admin;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -569,7 +568,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             calculatedCrcCrc16_CCITTFalse = -1;
 
             System.Drawing.Image imageToUpload = null;
-            var completePictogramFileLocation = String.Format("{0}\\{1}", pictogramsFilesLocation, dmsGraphicNameToUse);
+            var completePictogramFileLocation = System.IO.Path.Combine(pictogramsFilesLocation, dmsGraphicNameToUse);
             try
             {
                 imageToUpload = new Bitmap(completePictogramFileLocation);
@@ -666,7 +665,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             try
             {
                 System.Drawing.Image imageToUpload = null;
-                var completePictogramFileLocation = String.Format("{0}\\{1}", pictogramsFilesLocation, dmsGraphicNameToUse);
+                var completePictogramFileLocation = System.IO.Path.Combine(pictogramsFilesLocation, dmsGraphicNameToUse);
                 sbLogger.AppendLine(string.Format("completePictogramFileLocation(): {0}", completePictogramFileLocation));
                 try
                 {
