@@ -8,6 +8,8 @@ namespace Braroro.Elvovia.Libs.DependencyInjection
 {
     public abstract class DependencyFactoryBase
     {
+        private readonly object initializing = new object();
+
         internal IServiceCollection Services { get; private set; }
 
         internal IConfiguration Configuration { get; private set; }
@@ -17,7 +19,7 @@ namespace Braroro.Elvovia.Libs.DependencyInjection
         /// </summary>
         internal void Initialize(IServiceCollection services, IConfiguration configuration)
         {
-            lock (this)
+            lock (initializing)
             {
                 Services = services;
                 Configuration = configuration;

@@ -13,9 +13,7 @@ namespace Lextm.SharpSnmpLib
 {
     public enum VersionCode
     {
-        V1 = 0,
-        V2 = 1,
-        V3 = 3
+        V1 = 0
     }
 
     /// <summary>
@@ -73,8 +71,6 @@ namespace Lextm.SharpSnmpLib
     public sealed class Null : ISnmpData
     {
         public byte[] ToBytes() => Ber.Encode(Ber.Null, new byte[0]);
-
-        public override string ToString() => "Null";
     }
 
     public sealed class ObjectIdentifier : ISnmpData

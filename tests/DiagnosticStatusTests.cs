@@ -34,7 +34,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 host.Set(Status + "6.1.0", 2);                 // control mode local
                 host.Set(AdapterHost.ShortErrorStatus, 8192 | 512 | 128 | 32);
 
-                var alarms = host.WaitForMessage<AssetAlarms>(a => true);
+                var alarms = host.WaitForMessage<AssetAlarms>(a => a.Alarms.Any(alarm => alarm.Code == "GEN001"));
                 var status = host.WaitForMessage<DiagnosticStatusCollection>(c => c.Items[0].Status != (int)WellKnownVariableMessageSignStatusType.Normal);
 
                 Assert.Equal("sign-1", alarms.AssetUid);
@@ -60,7 +60,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 var alarms = host.WaitForMessage<AssetAlarms>(a => true);
 
                 Assert.Equal(code, alarms.Alarms.Single().Code);
-                Assert.Equal((int)WellKnownVariableMessageSignStatusType.Warning, host.WaitForMessage<DiagnosticStatusCollection>(c => true).Items[0].Status);
+                var status = host.WaitForMessage<DiagnosticStatusCollection>(c => c.Items[0].Status != (int)WellKnownVariableMessageSignStatusType.Normal);
+                Assert.Equal((int)WellKnownVariableMessageSignStatusType.Warning, status.Items[0].Status);
             }
         }
 

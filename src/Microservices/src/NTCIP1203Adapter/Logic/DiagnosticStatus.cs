@@ -111,8 +111,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     int dmsLightSensorStatus_Cnt = 0;
                     int dmsHumiditySensorErrorStatus_Cnt = 0;
 
+                    // a module that doesn't answer is reported Unknown, as one that answers without its status
                     {
-                        //PARAMETERS ERROR STATUS; a module that doesn't answer is reported Unknown, as one without the status
+                        //PARAMETERS ERROR STATUS
                         if (dmsParametersOIDs != null && dmsParametersOIDs.Count > 0 && int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.1.0"], out dmsParametersErrorStatus))
                         {
                             if (dmsParametersErrorStatus >= 0)
