@@ -29,6 +29,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
     public sealed class AdapterHost : IDisposable
     {
         public const string MessageTable = "1.3.6.1.4.1.1206.4.2.3.5.8.1.";
+        public const string CurrentBuffer = MessageTable + "3.5.1";
         public const string GraphicTable = "1.3.6.1.4.1.1206.4.2.3.10.6.1.";
         public const string ShortErrorStatus = "1.3.6.1.4.1.1206.4.2.3.9.7.1.0";
 

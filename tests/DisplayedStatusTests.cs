@@ -7,7 +7,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
 {
     public class DisplayedStatusTests
     {
-        private const string CurrentBuffer = AdapterHost.MessageTable + "3.5.1";
 
         private static string Displayed(OperativeStatusCollection collection) => (string)collection.Items.Single().Parameters.Single(p => p.Key == "1").Value;
 
@@ -17,7 +16,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
             using (var host = new AdapterHost(1, "--TaskDiagnostic:Enabled=false"))
             {
                 host.LoadedModule();
-                host.Set(CurrentBuffer, "[g1,1,1][fo2]HELLO");
+                host.Set(AdapterHost.CurrentBuffer, "[g1,1,1][fo2]HELLO");
 
                 var first = host.WaitForMessage<OperativeStatusCollection>(c => Displayed(c).EndsWith("HELLO"));
                 Assert.Equal("sign-1", first.Items.Single().AssociatedAsset);
@@ -27,7 +26,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 Thread.Sleep(2500);
                 Assert.Single(host.Received.OfType<OperativeStatusCollection>(), c => Displayed(c).EndsWith("HELLO"));
 
-                host.Set(CurrentBuffer, "[fo1]BYE");
+                host.Set(AdapterHost.CurrentBuffer, "[fo1]BYE");
                 Assert.Equal("[fo#Standard|7#]BYE", Displayed(host.WaitForMessage<OperativeStatusCollection>(c => Displayed(c).EndsWith("BYE"))));
             }
         }
@@ -49,7 +48,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
             using (var host = new AdapterHost(2, "--TaskDiagnostic:Enabled=false"))
             {
                 host.LoadedModule();
-                host.Set(CurrentBuffer, "[fo1]QUEUE");
+                host.Set(AdapterHost.CurrentBuffer, "[fo1]QUEUE");
 
                 host.WaitForMessage<OperativeStatusCollection>(c => Displayed(c) == "[g#VSLS_2.bmp#,1,1]");
             }

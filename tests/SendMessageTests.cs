@@ -9,7 +9,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
 {
     public class SendMessageTests
     {
-        private const string CurrentBuffer = AdapterHost.MessageTable + "3.5.1";
         private const string TimeRemaining = "1.3.6.1.4.1.1206.4.2.3.6.4.0";
 
         private static List<OperativeStatus> Message(string multiString)
@@ -28,7 +27,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
 
                 host.SendToAdapter(new OperativeStatusCollection(Message("[g#arrow.bmp#,1,1][fo#Large|16#]SLOW")));
 
-                AdapterHost.WaitFor(() => host.Text(CurrentBuffer) == "[g2,1,1][fo2]SLOW");
+                AdapterHost.WaitFor(() => host.Text(AdapterHost.CurrentBuffer) == "[g2,1,1][fo2]SLOW");
                 Assert.Equal(new[] { "2 4" }, GraphicsNamed(host, "SWM_arrow.bmp"));
                 host.WaitForMessage<OperativeStatusCollection>(c => (string)c.Items[0].Parameters[0].Value == "[g#arrow.bmp#,1,1][fo#Large|16#]SLOW");
             }
@@ -45,12 +44,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 sendMessage.ProcessMessages(Message("[g#arrow.bmp#,1,1]SLOW"));
 
                 sendMessage.ProcessMessages(Message("[g#arrow.bmp#,1,1]FOG"));
-                Assert.Equal("[g2,1,1]FOG", host.Text(CurrentBuffer));
+                Assert.Equal("[g2,1,1]FOG", host.Text(AdapterHost.CurrentBuffer));
                 Assert.Equal(new[] { "2 4" }, GraphicsNamed(host, "SWM_arrow.bmp"));
 
                 host.Pictogram("arrow.bmp", 2);
                 sendMessage.ProcessMessages(Message("[g#arrow.bmp#,1,1]ICE"));
-                Assert.Matches(@"^\[g[34],1,1\]ICE$", host.Text(CurrentBuffer));
+                Assert.Matches(@"^\[g[34],1,1\]ICE$", host.Text(AdapterHost.CurrentBuffer));
                 Assert.Equal(2, GraphicsNamed(host, "SWM_arrow.bmp").Length);
             }
         }
@@ -64,7 +63,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
 
                 host.Service<ISendMessage>().ProcessMessages(Message("[g#VSLS_2.bmp#,1,1]"));
 
-                Assert.Equal("[fo1]QUEUE", host.Text(CurrentBuffer));
+                Assert.Equal("[fo1]QUEUE", host.Text(AdapterHost.CurrentBuffer));
                 Assert.Equal(host.Int(AdapterHost.MessageTable + "5.2.2"), host.Int(AdapterHost.MessageTable + "5.5.1"));
             }
         }
@@ -78,7 +77,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
 
                 host.Service<ISendMessage>().ProcessMessages(Message("[g#missing.bmp#,1,1]SLOW"));
 
-                Assert.Equal("", host.Text(CurrentBuffer));
+                Assert.Equal("", host.Text(AdapterHost.CurrentBuffer));
                 Assert.True(module.alarm_DesiredMessageNotSet_GraphicNotUploaded);
             }
         }
@@ -91,7 +90,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 var sendMessage = host.Service<ISendMessage>();
                 host.LoadedModule();
                 sendMessage.ProcessMessages(Message("[fo#Standard|7#]SLOW"));
-                Assert.Equal("[fo1]SLOW", host.Text(CurrentBuffer));
+                Assert.Equal("[fo1]SLOW", host.Text(AdapterHost.CurrentBuffer));
 
                 host.Set(TimeRemaining, 0);
                 sendMessage.ProcessMessages(Message("[fo#Standard|7#]SLOW"));
