@@ -7,7 +7,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
 {
     public class DisplayedStatusTests
     {
-
         private static string Displayed(OperativeStatusCollection collection) => (string)collection.Items.Single().Parameters.Single(p => p.Key == "1").Value;
 
         [Fact]
