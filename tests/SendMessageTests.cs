@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic;
+using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol;
 using Xunit;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
@@ -100,6 +103,22 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 sendMessage.ProcessMessages(Message("[fo#Standard|7#]SLOW"));
                 Assert.Equal(0, host.Int(AdapterHost.ShortErrorStatus));
                 Assert.Equal(2, host.Int("1.3.6.1.4.1.1206.4.2.3.6.17.0"));
+            }
+        }
+
+        [Fact]
+        public void AMessageTextOrActivationThatTheModuleDoesNotAnswerIsNotReportedSet()
+        {
+            using (var host = new AdapterHost(1, "--TaskArchive:Enabled=false", "--TaskGraphicAndFonts:Enabled=false", "--TaskDiagnostic:Enabled=false", "--TaskDisplayed:Enabled=false"))
+            {
+                string uri = $"127.0.0.1:{host.Module.Port}";
+                host.Module.Dispose();
+                var log = new StringBuilder();
+
+                var setText = Task.Run(() => host.Service<IUtils>().SetOID_String(uri, SnmpVersion.v1, "public", "private", AdapterHost.MessageTable + "3", 3, 1, "SLOW", "SLOW", out string read, out bool timeout));
+                Assert.False(host.Service<IDMSMessage>().ActivateMessage(uri, SnmpVersion.v1, "public", "private", 65535, 128, 1, 3, 0x1234, ref log));
+                // the read-back keeps being retried: the text is not taken as set
+                Assert.False(setText.IsCompleted && setText.Result);
             }
         }
     }

@@ -10,7 +10,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
         public const string dmsGraphicNumEntries = "1.3.6.1.4.1.1206.4.2.3.10.2.0";
         public const string dmsGraphicMaxSize = "1.3.6.1.4.1.1206.4.2.3.10.3.0";
         public const string availableGraphicMemory = "1.3.6.1.4.1.1206.4.2.3.10.4.0";
-        public const string dmsGraphicTable = "1.3.6.1.4.1.1206.4.2.3.9.10.6";
+        public const string dmsGraphicTable = "1.3.6.1.4.1.1206.4.2.3.10.6";
         public const string dmsGraphicBlockSize = "1.3.6.1.4.1.1206.4.2.3.10.5.0";
         public const string dmsGraphicStatus = "1.3.6.1.4.1.1206.4.2.3.10.6.1.10";
         public const string dmsGraphicType = "1.3.6.1.4.1.1206.4.2.3.10.6.1.6";

@@ -218,7 +218,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             if (valueFromSign != expectedValue)
             {
-                string ttemp = "";
+                string ttemp = null;
                 if (expectedValue.EndsWith(".bmp"))
                 {
                     ttemp = expectedValue.Replace(".bmp", "_bmp");
@@ -293,6 +293,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 completeOid = string.Format("{0}.{1}", completeOid, oidIndex);
             }
 
+            bool ret = false;
             try
             {
                 Messenger.Set(VersionCode.V1,
@@ -301,6 +302,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                             new List<Variable>() { new Variable(
                                                         new ObjectIdentifier(completeOid),
                                                         new OctetString(requestedValueInBytes)) }, 60000);
+                ret = true;
             }
             catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
             {
@@ -310,7 +312,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             {
                 valueFromSign = "";
             }
-            bool ret = true;
             valueFromSign = "";
             return ret;
         }

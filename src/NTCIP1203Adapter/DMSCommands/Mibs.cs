@@ -132,7 +132,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
         /// <summary>
         /// OID of Graphic Table
         /// </summary>
-        public const string strOID_dmsGraphicTable = "1.3.6.1.4.1.1206.4.2.3.9.10.6";
+        public const string strOID_dmsGraphicTable = "1.3.6.1.4.1.1206.4.2.3.10.6";
         /// <summary>
         /// OID of Graphic Size of the Block for each Graphic Block Bitmap
         /// </summary>

@@ -260,7 +260,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                 sign.CurrentMessageId = -1;
                 sign.DesideredMessageId = -1;
 
-                if (sign.LastConfirmedActivateMsg < DateTime.Now.AddMinutes(nTCIP1203Config.TimeoutToFlushVisStatusWhenDownInMinutes))
+                if (sign.LastConfirmedActivateMsg < DateTime.Now.AddMinutes(-nTCIP1203Config.TimeoutToFlushVisStatusWhenDownInMinutes))
                 {
                     module.DisplayedStatus = "";
                 }

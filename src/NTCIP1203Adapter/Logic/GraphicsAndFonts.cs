@@ -53,11 +53,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
         public bool CheckWorkingDmsGraphicEntriesOnModules(SignDTO sign)
         {
-            bool timeout = false;
             bool checkDone = false;
             try
             {
                 Parallel.ForEach(sign.Modules, (module) => {
+                    bool timeout = false;
                     int dmsGraphicMaxEntries = -1;
                     int dmsGraphicNumEntries = -1;
                     long dmsGraphicMaxSize = -1;

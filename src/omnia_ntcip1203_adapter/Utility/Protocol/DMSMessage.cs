@@ -356,7 +356,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
 				// Now send the full string
 				// Set OID: dmsActivateMessage "1.3.6.1.4.1.1206.4.2.3.6.3.0"
-				this.utils.SetOID_ByteString(
+				res = this.utils.SetOID_ByteString(
 					moduleUri, snmpVersion, readCommunity, writeCommunity,
 					"1.3.6.1.4.1.1206.4.2.3.6.3.0",
 					null, null, sDmsActivateMessage, sDmsActivateMessage,
@@ -530,8 +530,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 					string multiString = strSignMessageMULTIString;
 
 					// Set the message content on modifying change able messages
-					SetDmsChangeableMessageData(moduleUri,snmpVersion,readCommunity,writeCommunity,iMsgCustomIndex,
-						multiString,messageOwner,runTimePriority);
+					if(!SetDmsChangeableMessageData(moduleUri,snmpVersion,readCommunity,writeCommunity,iMsgCustomIndex,
+						multiString,messageOwner,runTimePriority)){
+						res = false;
+						return res;
+					}
 					
 					// Let's set it on validateReq
 					// DmsMessageStatus ::= TEXTUAL-CONVENTION{ unknown(1), modifying(2), validating(3), valid(4), error(5),

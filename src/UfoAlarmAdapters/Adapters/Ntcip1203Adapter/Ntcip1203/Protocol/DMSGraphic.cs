@@ -611,6 +611,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             byte[] byGraphicTransparentColor = new byte[3];
             var graphBlock = PrepareGraphBlockForCRC(graphicInBytes_Hex.Length, dmsGraphicIndex, (int)imageToUpload.Height, (int)imageToUpload.Width, byGraphicTransparentColor, graphicInBytes_Hex);
             var graphBlockFilledWithZero = PrepareGraphBlockForCRC(graphicInBytesFilledWithZero_Hex.Length, dmsGraphicIndex, (int)imageToUpload.Height, (int)imageToUpload.Width, byGraphicTransparentColor, graphicInBytesFilledWithZero_Hex);
+            imageToUpload.Dispose();
 
             calculatedCrc16_X25 = cRC.CalculateGraphicCrc16_X25(graphBlock);
             calculatedCrc16_X25BlockFilledWithZero = cRC.CalculateGraphicCrc16_X25(graphBlockFilledWithZero);
@@ -703,6 +704,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     sbLogger.AppendLine(string.Format("StoreDmsGraphic exception: {0} - {1}", ex.Message, ex.InnerException));
                     strMultiStringToBeResolved = "";
                     return graphicData;
+                }
+                finally
+                {
+                    imageToUpload.Dispose();
                 }
 
                 if (resultOfUpload == true)
