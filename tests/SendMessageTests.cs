@@ -114,8 +114,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Tests
                 string uri = $"127.0.0.1:{host.Module.Port}";
                 host.Module.Dispose();
                 var log = new StringBuilder();
+                var utils = host.Service<IUtils>();
 
-                var setText = Task.Run(() => host.Service<IUtils>().SetOID_String(uri, SnmpVersion.v1, "public", "private", AdapterHost.MessageTable + "3", 3, 1, "SLOW", "SLOW", out string read, out bool timeout));
+                var setText = Task.Run(() => utils.SetOID_String(uri, SnmpVersion.v1, "public", "private", AdapterHost.MessageTable + "3", 3, 1, "SLOW", "SLOW", out string read, out bool timeout));
                 Assert.False(host.Service<IDMSMessage>().ActivateMessage(uri, SnmpVersion.v1, "public", "private", 65535, 128, 1, 3, 0x1234, ref log));
                 // the read-back keeps being retried: the text is not taken as set
                 Assert.False(setText.IsCompleted && setText.Result);
