@@ -27,21 +27,21 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
         public byte[] HexStringToByteArray(string strHexTyped)
         {
-            string intString = strHexTyped.Replace(" ", "");
-            int nbBytes = intString.Length / 2;
-            byte[] byte4send = new byte[nbBytes];
+            string hexString = strHexTyped.Replace(" ", "");
+            int nbBytes = hexString.Length / 2;
+            byte[] bytes = new byte[nbBytes];
             try
             {
                 for (int i = 0; i < nbBytes; i++)
                 {
-                    byte b = Convert.ToByte(intString.Remove(0, i * 2).Remove(2, intString.Length - (i * 2 + 2)), 16);
-                    byte4send[i] = b;
+                    byte b = Convert.ToByte(hexString.Remove(0, i * 2).Remove(2, hexString.Length - (i * 2 + 2)), 16);
+                    bytes[i] = b;
                 }
             }
             catch (Exception)
             {
             }
-            return byte4send;
+            return bytes;
         }
 
         public byte[] StringToByteArrayFastest(string hex)
@@ -63,7 +63,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
         public int GetHexVal(char hex)
         {
-            int val = (int)hex;
+            int val = hex;
             return val - (val < 58 ? 48 : (val < 97 ? 55 : 87));
         }
 
@@ -71,7 +71,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 string oid, int? messageMemoryType, int? oidIndex, int requestedValue, int expectedValue, out int valueFromSign, out bool timeout)
         {
             timeout = false;
-            bool ret = false;
 
             string domain = moduleUri.Split(':')[0];
             string port = moduleUri.Split(':')[1];
@@ -90,7 +89,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             try
             {
                 Messenger.Set(VersionCode.V1,
-                new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                 new OctetString(writeCommunity),
                 new List<Variable>() { new Variable(new ObjectIdentifier(completeOid), new Integer32(requestedValue)) }, 60000);
             }
@@ -100,17 +99,17 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             }
 
             valueFromSign = -1;
-            int nb = 0;
-            bool foo = false;
+            int attempts = 0;
+            bool succeeded = false;
 
             try
             {
-                int.TryParse(Messenger.Get(VersionCode.V1, new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                int.TryParse(Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                                             new OctetString(readCommunity),
                                             new List<Variable>() { new Variable(new ObjectIdentifier(completeOid)) },
                                             5000)[0].Data.ToString(),
                                             out valueFromSign);
-                foo = true;
+                succeeded = true;
             }
             catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
             {
@@ -119,49 +118,43 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             catch (Exception)
             {
                 valueFromSign = -1;
-                foo = false;
+                succeeded = false;
             }
 
             if (valueFromSign != expectedValue)
             {
-                foo = false;
+                succeeded = false;
             }
 
-            while ((valueFromSign != expectedValue) && (nb < 120))
+            while ((valueFromSign != expectedValue) && (attempts < 120))
             {
                 try
                 {
-                    int.TryParse(Messenger.Get(VersionCode.V1, new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                    int.TryParse(Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                                             new OctetString(readCommunity),
                                             new List<Variable>() { new Variable(new ObjectIdentifier(completeOid)) },
                                             5000)[0].Data.ToString(),
                                             out valueFromSign);
-                    foo = true;
+                    succeeded = true;
                     if (valueFromSign != expectedValue)
                     {
-                        foo = false;
+                        succeeded = false;
                     }
                 }
                 catch
                 {
-                    Thread.Sleep(1 * 1000);
+                    Thread.Sleep(1000);
                 }
-                nb++;
+                attempts++;
             }
 
-            if (foo)
-            {
-                ret = true;
-            }
-
-            return ret;
+            return succeeded;
         }
 
         public bool SetOID_String(string moduleUri, SnmpVersion snmpVersion, string readCommunity, string writeCommunity,
                 string oid, int? messageMemoryType, int? oidIndex, string requestedValue, string expectedValue, out string valueFromSign, out bool timeout)
         {
             timeout = false;
-            bool ret = false;
 
             string domain = moduleUri.Split(':')[0];
             string port = moduleUri.Split(':')[1];
@@ -180,7 +173,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             try
             {
                 Messenger.Set(VersionCode.V1,
-                            new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                            new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                             new OctetString(writeCommunity),
                             new List<Variable>() { new Variable(new ObjectIdentifier(completeOid), new OctetString(requestedValue)) }, 60000);
             }
@@ -194,17 +187,17 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             }
 
             valueFromSign = "";
-            int nb = 0;
-            bool foo = false;
+            int attempts = 0;
+            bool succeeded = false;
 
             try
             {
-                IList<Variable> variables = Messenger.Get(VersionCode.V1, new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                IList<Variable> variables = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                                             new OctetString(readCommunity),
                                             new List<Variable>() { new Variable(new ObjectIdentifier(completeOid)) },
                                             5000);
                 valueFromSign = variables[0].Data.ToString();
-                foo = true;
+                succeeded = true;
             }
             catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
             {
@@ -213,28 +206,28 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             catch (Exception)
             {
                 valueFromSign = "";
-                foo = false;
+                succeeded = false;
             }
 
             if (valueFromSign != expectedValue)
             {
-                string ttemp = null;
+                string underscoredExpectedValue = null;
                 if (expectedValue.EndsWith(".bmp"))
                 {
-                    ttemp = expectedValue.Replace(".bmp", "_bmp");
+                    underscoredExpectedValue = expectedValue.Replace(".bmp", "_bmp");
                 }
                 if (expectedValue.EndsWith(".BMP"))
                 {
-                    ttemp = expectedValue.Replace(".BMP", "_BMP");
+                    underscoredExpectedValue = expectedValue.Replace(".BMP", "_BMP");
                 }
-                if (ttemp == valueFromSign)
+                if (underscoredExpectedValue == valueFromSign)
                 {
-                    requestedValue = ttemp;
+                    requestedValue = underscoredExpectedValue;
                 }
 
                 if (valueFromSign != requestedValue)
                 {
-                    foo = false;
+                    succeeded = false;
                 }
                 else
                 {
@@ -242,34 +235,29 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 }
             }
 
-            while ((valueFromSign != expectedValue) && (nb < 120))
+            while ((valueFromSign != expectedValue) && (attempts < 120))
             {
                 try
                 {
-                    IList<Variable> variables = Messenger.Get(VersionCode.V1, new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                    IList<Variable> variables = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                                             new OctetString(readCommunity),
                                             new List<Variable>() { new Variable(new ObjectIdentifier(completeOid)) },
                                             5000);
                     valueFromSign = variables[0].Data.ToString();
-                    foo = true;
+                    succeeded = true;
                     if (valueFromSign != expectedValue)
                     {
-                        foo = false;
+                        succeeded = false;
                     }
                 }
                 catch
                 {
                     Thread.Sleep(1000);
                 }
-                nb++;
+                attempts++;
             }
 
-            if (foo)
-            {
-                ret = true;
-            }
-
-            return ret;
+            return succeeded;
         }
 
         public bool SetOID_ByteString(string moduleUri, SnmpVersion snmpVersion, string readCommunity, string writeCommunity,
@@ -297,7 +285,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             try
             {
                 Messenger.Set(VersionCode.V1,
-                            new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                            new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                             new OctetString(writeCommunity),
                             new List<Variable>() { new Variable(
                                                         new ObjectIdentifier(completeOid),
@@ -330,57 +318,50 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
         public bool GetOID(string moduleUri, SnmpVersion snmpVersion, string readCommunity,
                 string oid, int? messageMemoryType, int? oidIndex, out string valueFromSign)
         {
-            bool ret = false;
-
             string domain = moduleUri.Split(':')[0];
             string port = moduleUri.Split(':')[1];
 
             string completeOid = SetCompleteOid(oid, messageMemoryType, oidIndex);
 
             valueFromSign = "";
-            int nb = 0;
-            bool foo = false;
+            int attempts = 0;
+            bool succeeded = false;
 
-            while (!foo && nb <= 10)
+            while (!succeeded && attempts <= 10)
             {
                 try
                 {
-                    IList<Variable> messenger = Messenger.Get(VersionCode.V1, new System.Net.IPEndPoint(System.Net.IPAddress.Parse(domain), int.Parse(port)),
+                    IList<Variable> variables = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                                                                 new OctetString(readCommunity),
                                                                 new List<Variable>() { new Variable(new ObjectIdentifier(completeOid)) },
                                                                 5000);
-                    if (messenger == null)
+                    if (variables == null)
                     {
                         valueFromSign = null;
-                        foo = false;
+                        succeeded = false;
                     }
                     else
                     {
-                        valueFromSign = messenger[0].Data.ToString();
-                        foo = true;
+                        valueFromSign = variables[0].Data.ToString();
+                        succeeded = true;
                     }
 
                 }
                 catch (ErrorException)
                 {
                     valueFromSign = null;
-                    foo = false;
+                    succeeded = false;
                 }
                 catch (Exception)
                 {
-                    foo = false;
+                    succeeded = false;
                     valueFromSign = null;
                     Thread.Sleep(1000);
                 }
-                nb++;
+                attempts++;
             }
 
-            if (foo)
-            {
-                ret = true;
-            }
-
-            return ret;
+            return succeeded;
         }
 
         /// <summary>
@@ -398,7 +379,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             List<string> oids, int? messageMemoryType, int? oidIndex, out Dictionary<string, string> valuesFromSign, out bool timeout)
         {
             timeout = false;
-            bool ret = false;
 
             string domain = moduleUri.TrimEnd().Split(':')[0];
             string port = moduleUri.TrimEnd().Split(':')[1];
@@ -417,66 +397,61 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             // Make a snmp call to get all values at one
             valuesFromSign = new Dictionary<string, string>();
-            int nb = 0;
-            bool foo = false;
-            while (!foo && nb < 10)
+            int attempts = 0;
+            bool succeeded = false;
+            while (!succeeded && attempts < 10)
             {
                 valuesFromSign = new Dictionary<string, string>();
 
                 try
                 {
-                    IList<Variable> messengerInstance = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
+                    IList<Variable> variables = Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Parse(domain), int.Parse(port)),
                                                                     new OctetString(readCommunity), lstVariable, 5000);
 
 
-                    if (messengerInstance == null)
+                    if (variables == null)
                     {
                         valuesFromSign = null;
-                        foo = false;
+                        succeeded = false;
                     }
                     else
                     {
                         timeout = false;
-                        foreach (Variable variable in messengerInstance)
+                        foreach (Variable variable in variables)
                         {
                             valuesFromSign.Add(variable.Id.ToString(), variable.Data.ToString());
                         }
 
-                        foo = true;
+                        succeeded = true;
                     }
                 }
                 catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
                 {
                     timeout = true;
                     valuesFromSign = null;
-                    foo = false;
+                    succeeded = false;
                 }
                 catch (ErrorException)
                 {
                     valuesFromSign = null;
-                    foo = false;
+                    succeeded = false;
                     goMultiCall = true;
                 }
                 catch (Exception)
                 {
-                    foo = false;
+                    succeeded = false;
                     valuesFromSign = null;
                     Thread.Sleep(1000);
                 }
-                nb++;
+                attempts++;
             }
 
             if (goMultiCall)
             {
-                foo = GetOIDsMultipleCalls(moduleUri, snmpVersion, readCommunity, oids, messageMemoryType, oidIndex, out valuesFromSign);
+                succeeded = GetOIDsMultipleCalls(moduleUri, snmpVersion, readCommunity, oids, messageMemoryType, oidIndex, out valuesFromSign);
             }
 
-            if (foo)
-            {
-                ret = true;
-            }
-
-            return ret;
+            return succeeded;
         }
 
         public bool GetOIDsMultipleCalls(string moduleUri, SnmpVersion snmpVersion, string readCommunity,
