@@ -9,12 +9,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
     public class DMSGraphic : IDMSGraphic
     {
         private readonly IUtils utils;
-        private readonly ICRC cRC;
+        private readonly ICRC crc;
 
-        public DMSGraphic(IUtils utils, ICRC cRC)
+        public DMSGraphic(IUtils utils, ICRC crc)
         {
             this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
-            this.cRC = cRC ?? throw new ArgumentNullException(nameof(cRC));
+            this.crc = crc ?? throw new ArgumentNullException(nameof(crc));
         }
         public void GetGraphicDefinitionGeneralInfo(string moduleUri,
                                                              SnmpVersion snmpVersion,
@@ -35,13 +35,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             try
             {
-                var communityOID = "1.3.6.1.4.1.1206.4.2.3.10";
+                var graphicDefinitionOID = "1.3.6.1.4.1.1206.4.2.3.10";
                 List<string> ListOID = new List<string>();
-                ListOID.Add($"{communityOID}.1.0"); //"1.3.6.1.4.1.1206.4.2.3.10.1.0");
-                ListOID.Add($"{communityOID}.2.0"); // "1.3.6.1.4.1.1206.4.2.3.10.2.0");
-                ListOID.Add($"{communityOID}.3.0"); //"1.3.6.1.4.1.1206.4.2.3.10.3.0");
-                ListOID.Add($"{communityOID}.4.0"); //"1.3.6.1.4.1.1206.4.2.3.10.4.0");
-                ListOID.Add($"{communityOID}.5.0"); //"1.3.6.1.4.1.1206.4.2.3.10.5.0");
+                ListOID.Add($"{graphicDefinitionOID}.1.0"); //"1.3.6.1.4.1.1206.4.2.3.10.1.0");
+                ListOID.Add($"{graphicDefinitionOID}.2.0"); // "1.3.6.1.4.1.1206.4.2.3.10.2.0");
+                ListOID.Add($"{graphicDefinitionOID}.3.0"); //"1.3.6.1.4.1.1206.4.2.3.10.3.0");
+                ListOID.Add($"{graphicDefinitionOID}.4.0"); //"1.3.6.1.4.1.1206.4.2.3.10.4.0");
+                ListOID.Add($"{graphicDefinitionOID}.5.0"); //"1.3.6.1.4.1.1206.4.2.3.10.5.0");
 
                 Dictionary<string, string> dict_KeyOidValueOid;
                 utils.GetOIDs(moduleUri, snmpVersion, readCommunity, ListOID, null, null, out dict_KeyOidValueOid, out timeout);
@@ -50,20 +50,20 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
                 try
                 {
-                    if (dict_KeyOidValueOid[$"{communityOID}.1.0"] == null
-                        || dict_KeyOidValueOid[$"{communityOID}.2.0"] == null
-                        || dict_KeyOidValueOid[$"{communityOID}.3.0"] == null
-                        || dict_KeyOidValueOid[$"{communityOID}.4.0"] == null
-                        || dict_KeyOidValueOid[$"{communityOID}.5.0"] == null)
+                    if (dict_KeyOidValueOid[$"{graphicDefinitionOID}.1.0"] == null
+                        || dict_KeyOidValueOid[$"{graphicDefinitionOID}.2.0"] == null
+                        || dict_KeyOidValueOid[$"{graphicDefinitionOID}.3.0"] == null
+                        || dict_KeyOidValueOid[$"{graphicDefinitionOID}.4.0"] == null
+                        || dict_KeyOidValueOid[$"{graphicDefinitionOID}.5.0"] == null)
                         return;
                 }
                 catch (Exception ex) { }
 
-                if (Int32.TryParse(dict_KeyOidValueOid[$"{communityOID}.1.0"], out dmsGraphicMaxEntries) == false
-                    || Int32.TryParse(dict_KeyOidValueOid[$"{communityOID}.2.0"], out dmsGraphicNumEntries) == false
-                    || Int64.TryParse(dict_KeyOidValueOid[$"{communityOID}.3.0"], out dmsGraphicMaxSize) == false
-                    || Int64.TryParse(dict_KeyOidValueOid[$"{communityOID}.4.0"], out availableGraphicMemory) == false
-                    || Int32.TryParse(dict_KeyOidValueOid[$"{communityOID}.5.0"], out dmsGraphicBlockSize) == false
+                if (Int32.TryParse(dict_KeyOidValueOid[$"{graphicDefinitionOID}.1.0"], out dmsGraphicMaxEntries) == false
+                    || Int32.TryParse(dict_KeyOidValueOid[$"{graphicDefinitionOID}.2.0"], out dmsGraphicNumEntries) == false
+                    || Int64.TryParse(dict_KeyOidValueOid[$"{graphicDefinitionOID}.3.0"], out dmsGraphicMaxSize) == false
+                    || Int64.TryParse(dict_KeyOidValueOid[$"{graphicDefinitionOID}.4.0"], out availableGraphicMemory) == false
+                    || Int32.TryParse(dict_KeyOidValueOid[$"{graphicDefinitionOID}.5.0"], out dmsGraphicBlockSize) == false
                     )
                 {
                     dmsGraphicMaxEntries = -1;
@@ -101,13 +101,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             try
             {
-                var communityOID = "1.3.6.1.4.1.1206.4.2.3.10";
+                var graphicDefinitionOID = "1.3.6.1.4.1.1206.4.2.3.10";
                 List<string> ListOID = new List<string>();
-                ListOID.Add($"{communityOID}.6.1.3"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.3");
-                ListOID.Add($"{communityOID}.6.1.10"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.10");
-                ListOID.Add($"{communityOID}.6.1.1"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.1");
-                ListOID.Add($"{communityOID}.6.1.2"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.2");
-                ListOID.Add($"{communityOID}.6.1.7"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.7");
+                ListOID.Add($"{graphicDefinitionOID}.6.1.3"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.3");
+                ListOID.Add($"{graphicDefinitionOID}.6.1.10"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.10");
+                ListOID.Add($"{graphicDefinitionOID}.6.1.1"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.1");
+                ListOID.Add($"{graphicDefinitionOID}.6.1.2"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.2");
+                ListOID.Add($"{graphicDefinitionOID}.6.1.7"); //"1.3.6.1.4.1.1206.4.2.3.10.6.1.7");
 
                 Dictionary<string, string> dict_KeyOidValueOid;
                 utils.GetOIDs(moduleUri, snmpVersion, readCommunity, ListOID, null, indexToRead, out dict_KeyOidValueOid, out timeout);
@@ -117,11 +117,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
                 try
                 {
-                    if (dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.3", indexToRead)] == null
-                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.10", indexToRead)] == null
-                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.1", indexToRead)] == null
-                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.2", indexToRead)] == null
-                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.7", indexToRead)] == null
+                    if (dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.3", indexToRead)] == null
+                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.10", indexToRead)] == null
+                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.1", indexToRead)] == null
+                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.2", indexToRead)] == null
+                            || dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.7", indexToRead)] == null
                         )
                         return;
                 }
@@ -130,12 +130,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     sb.AppendLine(string.Format("exception here: {0}-{1}", ex.Message, ex.InnerException));
                 }
 
-                dmsGraphicName = dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.3", indexToRead)];
+                dmsGraphicName = dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.3", indexToRead)];
 
-                if (Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.10", indexToRead)], out dmsGraphicStatus) == false
-                    || Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.1", indexToRead)], out dmsGraphicIndex) == false
-                    || Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.2", indexToRead)], out dmsGraphicNumber) == false
-                    || Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{communityOID}.6.1.7", indexToRead)], out dmsGraphicID) == false)
+                if (Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.10", indexToRead)], out dmsGraphicStatus) == false
+                    || Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.1", indexToRead)], out dmsGraphicIndex) == false
+                    || Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.2", indexToRead)], out dmsGraphicNumber) == false
+                    || Int32.TryParse(dict_KeyOidValueOid[String.Format("{0}.{1}", $"{graphicDefinitionOID}.6.1.7", indexToRead)], out dmsGraphicID) == false)
                 {
                     dmsGraphicName = null;
                     dmsGraphicStatus = -1;
@@ -178,7 +178,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     if (dmsGraphicName != null && dmsGraphicStatus != -1 && dmsGraphicIndex != -1 && dmsGraphicNumber != -1 && dmsGraphicID != -1 && !timeout)
                     {
                         //non usato, e' uno SWM_: lo metto free con set uno a uno
-                        if (dmsGraphicName.StartsWith("SWM_") && (dmsGraphicStatus == 2 || dmsGraphicStatus == 3))
+                        if (dmsGraphicName.StartsWith("SWM_") && (dmsGraphicStatus == (int)EnumDmsGraphicStatus.modifying || dmsGraphicStatus == (int)EnumDmsGraphicStatus.calculatingID))
                         {
                             EnumDmsGraphicStatus updatedGraphicStatus;
                             var resultStatus = SetGraphicStatus(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity,
@@ -198,7 +198,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                             }
                         }
 
-                        if (dmsGraphicStatus == 1) //STATUS EMPTY
+                        if (dmsGraphicStatus == (int)EnumDmsGraphicStatus.notUsed) //STATUS EMPTY
                         {
                             GraphicData graphicData = new GraphicData();
                             graphicData.dmsGraphicIndex = dmsGraphicIndex;
@@ -210,7 +210,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                             graphicDictionary.Add(dmsGraphicIndex, graphicData);
                         }
 
-                        if (dmsGraphicStatus == 4 || dmsGraphicStatus == 5)
+                        if (dmsGraphicStatus == (int)EnumDmsGraphicStatus.readyForUse || dmsGraphicStatus == (int)EnumDmsGraphicStatus.inUse)
                         {
                             dmsGraphicName = AdjustGraphicNameAndExtension(dmsGraphicName);
 
@@ -293,7 +293,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 {
                     if (dmsGraphicNumber == dmsGraphicNumberRead)
                     {
-                        if (dmsGraphicStatus == 4 || dmsGraphicStatus == 5) //EMPTY STATUS HERE CRC = 0, CANNOT VERIFY
+                        if (dmsGraphicStatus == (int)EnumDmsGraphicStatus.readyForUse || dmsGraphicStatus == (int)EnumDmsGraphicStatus.inUse) //EMPTY STATUS HERE CRC = 0, CANNOT VERIFY
                         {
                             if (dmsGraphicIDRead == calculatedCrc16_X25 || dmsGraphicIDRead == calculatedCrc16_X25BlockFilledWithZero || dmsGraphicIDRead == calculatedCrcCrc16_CCITTFalse)
                             {
@@ -339,7 +339,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             try
             {
-                var communityOID = "1.3.6.1.4.1.1206.4.2.3.10";
+                var graphicDefinitionOID = "1.3.6.1.4.1.1206.4.2.3.10";
                 EnumDmsGraphicStatus valueFromTheSign;
                 var retStatus = SetGraphicStatus(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity, dmsGraphicIndexToUse, EnumDmsGraphicStatus.modifyReq, EnumDmsGraphicStatus.modifying, out valueFromTheSign, out timeout);
                 sbLogger.AppendLine(string.Format("SetGraphicStatus: valueFromTheSign: {0}", valueFromTheSign));
@@ -348,7 +348,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     return false;
 
                 int dmsGraphicHeightFromSign;
-                var retHeight = SetGraphicHeight(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity, dmsGraphicIndexToUse, (int)imageToUpload.Height, (int)imageToUpload.Height, out dmsGraphicHeightFromSign);
+                var retHeight = SetGraphicHeight(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity, dmsGraphicIndexToUse, imageToUpload.Height, imageToUpload.Height, out dmsGraphicHeightFromSign);
                 sbLogger.AppendLine(string.Format("SetGraphicHeight: valueFromTheSign: {0}", dmsGraphicHeightFromSign));
 
                 if (retHeight == false)
@@ -369,7 +369,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     return false;
 
                 int valueFromTheSignWidth;
-                var retWidth = SetGraphicWidth(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity, dmsGraphicIndexToUse, (int)imageToUpload.Width, (int)imageToUpload.Width, out valueFromTheSignWidth);
+                var retWidth = SetGraphicWidth(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity, dmsGraphicIndexToUse, imageToUpload.Width, imageToUpload.Width, out valueFromTheSignWidth);
                 sbLogger.AppendLine(string.Format("SetGraphicWidth: valueFromTheSign: {0}", valueFromTheSignWidth));
 
                 if (retWidth == false)
@@ -398,7 +398,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     return false;
                 }
 
-                int necessaryBlocks = GetNecessaryBlocks((int)imageToUpload.Width, (int)imageToUpload.Height, dmsGraphicBlockSize);
+                int necessaryBlocks = GetNecessaryBlocks(imageToUpload.Width, imageToUpload.Height, dmsGraphicBlockSize);
                 sbLogger.AppendLine(string.Format("GetNecessaryBlocks: {0}", necessaryBlocks));
 
                 StringBuilder sbDataAppend = new StringBuilder();
@@ -409,10 +409,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                         try
                         {
                             Color pixelColor = ((Bitmap)imageToUpload).GetPixel(x, y);
-                            string pixelB = pixelColor.R.ToString("X2");
+                            string pixelR = pixelColor.R.ToString("X2");
                             string pixelG = pixelColor.G.ToString("X2");
-                            string pixelR = pixelColor.B.ToString("X2") + pixelG + pixelB;
-                            sbDataAppend.Append(pixelR);
+                            string pixelBGR = pixelColor.B.ToString("X2") + pixelG + pixelR;
+                            sbDataAppend.Append(pixelBGR);
                         }
                         catch (Exception ex)
                         {
@@ -471,7 +471,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
                         if (simulatedMode == false)
                         {
-                            sbLogger.AppendLine($"StoreDmsGraphic() setting {communityOID}.7.1.3.{dmsGraphicIndexToUse}.{i} whith byte array: {ListBlocksToBeHandled[i - 1]}");
+                            sbLogger.AppendLine($"StoreDmsGraphic() setting {graphicDefinitionOID}.7.1.3.{dmsGraphicIndexToUse}.{i} whith byte array: {ListBlocksToBeHandled[i - 1]}");
                             var retGraphicBlockBitmap = SetGraphicBlockBitmap(moduleUri, snmpVersion, sNMPReadCommunity, sNMPWriteCommunity, dmsGraphicIndexToUse, i, byteArrayBlockToSend); //sNMPWriteCommunity
                             if (retGraphicBlockBitmap == false)
                             {
@@ -526,11 +526,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 sbLogger.AppendLine("###Prepare Graphic Blocks step 1: End " + DateTime.Now.ToString());
 
                 sbLogger.AppendLine("###Prepare Graphic Blocks step 2: Start " + DateTime.Now.ToString());
-                var graphBlock = PrepareGraphBlockForCRC(graphicInBytes_Hex.Length, dmsGraphicIndexToUse, (int)imageToUpload.Height, (int)imageToUpload.Width, byGraphicTransparentColor, graphicInBytes_Hex);
+                var graphBlock = PrepareGraphBlockForCRC(graphicInBytes_Hex.Length, dmsGraphicIndexToUse, imageToUpload.Height, imageToUpload.Width, byGraphicTransparentColor, graphicInBytes_Hex);
                 sbLogger.AppendLine("###Prepare Graphic Blocks step 2: End " + DateTime.Now.ToString());
 
                 sbLogger.AppendLine("###Prepare Graphic Blocks step 3: Start " + DateTime.Now.ToString());
-                var graphBlockFilledWithZero = PrepareGraphBlockForCRC(graphicInBytesFilledWithZero_Hex.Length, dmsGraphicIndexToUse, (int)imageToUpload.Height, (int)imageToUpload.Width, byGraphicTransparentColor, graphicInBytesFilledWithZero_Hex);
+                var graphBlockFilledWithZero = PrepareGraphBlockForCRC(graphicInBytesFilledWithZero_Hex.Length, dmsGraphicIndexToUse, imageToUpload.Height, imageToUpload.Width, byGraphicTransparentColor, graphicInBytesFilledWithZero_Hex);
                 sbLogger.AppendLine("###Prepare Graphic Blocks step 3: End " + DateTime.Now.ToString());
 
                 sbLogger.AppendLine("###Calculate Crc: START " + DateTime.Now.ToString());
@@ -586,10 +586,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                     try
                     {
                         Color pixelColor = ((Bitmap)imageToUpload).GetPixel(x, y);
-                        string pixelB = pixelColor.R.ToString("X2");
+                        string pixelR = pixelColor.R.ToString("X2");
                         string pixelG = pixelColor.G.ToString("X2");
-                        string pixelR = pixelColor.B.ToString("X2") + pixelG + pixelB;
-                        sbDataAppend.Append(pixelR);
+                        string pixelBGR = pixelColor.B.ToString("X2") + pixelG + pixelR;
+                        sbDataAppend.Append(pixelBGR);
                     }
                     catch (Exception ex)
                     {
@@ -597,7 +597,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 }
             }
 
-            int necessaryBlocks = GetNecessaryBlocks((int)imageToUpload.Width, (int)imageToUpload.Height, dmsGraphicBlockSize);
+            int necessaryBlocks = GetNecessaryBlocks(imageToUpload.Width, imageToUpload.Height, dmsGraphicBlockSize);
             int totalOfBytesNeeded = dmsGraphicBlockSize * necessaryBlocks * 2;
 
             string graphicInHex = sbDataAppend.ToString();
@@ -609,13 +609,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             var graphicInBytesFilledWithZero_Hex = utils.StringToByteArrayFastest(graphicInHexFilledWithZero);
 
             byte[] byGraphicTransparentColor = new byte[3];
-            var graphBlock = PrepareGraphBlockForCRC(graphicInBytes_Hex.Length, dmsGraphicIndex, (int)imageToUpload.Height, (int)imageToUpload.Width, byGraphicTransparentColor, graphicInBytes_Hex);
-            var graphBlockFilledWithZero = PrepareGraphBlockForCRC(graphicInBytesFilledWithZero_Hex.Length, dmsGraphicIndex, (int)imageToUpload.Height, (int)imageToUpload.Width, byGraphicTransparentColor, graphicInBytesFilledWithZero_Hex);
+            var graphBlock = PrepareGraphBlockForCRC(graphicInBytes_Hex.Length, dmsGraphicIndex, imageToUpload.Height, imageToUpload.Width, byGraphicTransparentColor, graphicInBytes_Hex);
+            var graphBlockFilledWithZero = PrepareGraphBlockForCRC(graphicInBytesFilledWithZero_Hex.Length, dmsGraphicIndex, imageToUpload.Height, imageToUpload.Width, byGraphicTransparentColor, graphicInBytesFilledWithZero_Hex);
             imageToUpload.Dispose();
 
-            calculatedCrc16_X25 = cRC.CalculateGraphicCrc16_X25(graphBlock);
-            calculatedCrc16_X25BlockFilledWithZero = cRC.CalculateGraphicCrc16_X25(graphBlockFilledWithZero);
-            calculatedCrcCrc16_CCITTFalse = cRC.CalculateGraphicCrc16_CCITTFalse(graphBlock);
+            calculatedCrc16_X25 = crc.CalculateGraphicCrc16_X25(graphBlock);
+            calculatedCrc16_X25BlockFilledWithZero = crc.CalculateGraphicCrc16_X25(graphBlockFilledWithZero);
+            calculatedCrcCrc16_CCITTFalse = crc.CalculateGraphicCrc16_CCITTFalse(graphBlock);
             return;
         }
 
@@ -773,7 +773,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
         {
             int resultTemp = -1;
             var ret = utils.SetOID_Int(moduleUri, snmpVersion, readCommunity, writeCommunity,
-                                            $"1.3.6.1.4.1.1206.4.2.3.10.6.1.10", null, dmsGraphicIndex,
+                                            OIDLibrary.dmsGraphicStatus, null, dmsGraphicIndex,
                                             (int)requestedGraphicStatus, (int)desiredGraphicStatus, out resultTemp, out timeout);
             resultGraphicStatus = (EnumDmsGraphicStatus)resultTemp;
             return ret;
@@ -788,12 +788,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                           int desiredGraphicHeight,
                                           out int resultGraphicHeight)
         {
-            int resultTemp = -1;
             bool timeout;
             var ret = utils.SetOID_Int(signUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.4", null, dmsGraphicIndex,
-                                        requestedGraphicHeight, desiredGraphicHeight, out resultTemp, out timeout);
-            resultGraphicHeight = resultTemp;
+                                        OIDLibrary.dmsGraphicHeight, null, dmsGraphicIndex,
+                                        requestedGraphicHeight, desiredGraphicHeight, out resultGraphicHeight, out timeout);
             return ret;
         }
 
@@ -806,12 +804,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                     int desiredGraphicWidth,
                                     out int resultGraphicWidth)
         {
-            int resultTemp = -1;
             bool timeout;
             var ret = utils.SetOID_Int(signUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.5", null, dmsGraphicIndex,
-                                       requestedGraphicWidth, desiredGraphicWidth, out resultTemp, out timeout);
-            resultGraphicWidth = resultTemp;
+                                        OIDLibrary.dmsGraphicWidth, null, dmsGraphicIndex,
+                                       requestedGraphicWidth, desiredGraphicWidth, out resultGraphicWidth, out timeout);
             return ret;
         }
 
@@ -824,12 +820,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                     int desiredGraphicType,
                                     out int resultGraphicType)
         {
-            int resultTemp = -1;
             bool timeout;
             var ret = utils.SetOID_Int(signUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.6", null, dmsGraphicIndex,
-                                        requestedGraphicType, desiredGraphicType, out resultTemp, out timeout);
-            resultGraphicType = resultTemp;
+                                        OIDLibrary.dmsGraphicType, null, dmsGraphicIndex,
+                                        requestedGraphicType, desiredGraphicType, out resultGraphicType, out timeout);
             return ret;
         }
 
@@ -842,12 +836,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                                 int desiredGraphicTransparentEnabled,
                                                 out int resultGraphicTransparentEnabled)
         {
-            int resultTemp = -1;
             bool timeout;
             var ret = utils.SetOID_Int(signUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.8", null, dmsGraphicIndex,
-                                        requestedGraphicTransparentEnabled, desiredGraphicTransparentEnabled, out resultTemp, out timeout);
-            resultGraphicTransparentEnabled = resultTemp;
+                                        OIDLibrary.dmsGraphicTransparentEnabled, null, dmsGraphicIndex,
+                                        requestedGraphicTransparentEnabled, desiredGraphicTransparentEnabled, out resultGraphicTransparentEnabled, out timeout);
             return ret;
         }
 
@@ -859,16 +851,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                     string requestedGraphicName,
                                     out string resultGraphicName)
         {
-            bool result = false;
             bool timeout;
             string desiredGraphicName = requestedGraphicName;
 
-            if (utils.SetOID_String(moduleUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.3", null, dmsGraphicIndex,
-                                        requestedGraphicName, desiredGraphicName, out resultGraphicName, out timeout))
-                result = true;
-
-            return result;
+            return utils.SetOID_String(moduleUri, snmpVersion, readCommunity, writeCommunity,
+                                        OIDLibrary.dmsGraphicName, null, dmsGraphicIndex,
+                                        requestedGraphicName, desiredGraphicName, out resultGraphicName, out timeout);
         }
 
         public bool SetGraphicNumber(string signUri,
@@ -879,12 +867,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                       int dmsGraphicNumber,
                                       out int resultGraphicNumber)
         {
-            int resultTemp = -1;
             bool timeout;
             var ret = utils.SetOID_Int(signUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.2", null, dmsGraphicIndex,
-                                        dmsGraphicNumber, dmsGraphicNumber, out resultTemp, out timeout);
-            resultGraphicNumber = resultTemp;
+                                        OIDLibrary.dmsGraphicNumber, null, dmsGraphicIndex,
+                                        dmsGraphicNumber, dmsGraphicNumber, out resultGraphicNumber, out timeout);
             return ret;
         }
 
@@ -895,16 +881,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                                int dmsGraphicIndex,
                                                byte[] byGraphicTransparentColor)
         {
-            bool result = false;
+            bool timeout;
 
             var requestedGraphicTransparentColor = utils.ByteArrayToHexString(byGraphicTransparentColor);
 
-            var retGraphicTransparentColor_toHex = utils.HexStringToByteArray(requestedGraphicTransparentColor);
-
             string resultGraphicTransparentColor;
             return utils.SetOID_ByteString(moduleUri, snmpVersion, readCommunity, writeCommunity,
-                                        $"1.3.6.1.4.1.1206.4.2.3.10.6.1.9", null, dmsGraphicIndex,
-                                        requestedGraphicTransparentColor, requestedGraphicTransparentColor, out resultGraphicTransparentColor, out result);
+                                        OIDLibrary.dmsGraphicTransparentColor, null, dmsGraphicIndex,
+                                        requestedGraphicTransparentColor, requestedGraphicTransparentColor, out resultGraphicTransparentColor, out timeout);
         }
 
         public bool SetGraphicBlockBitmap(string moduleUri,
@@ -915,18 +899,16 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                            int blockIndex,
                                            byte[] byteArrayBlockToSend)
         {
-            bool result = false;
+            bool timeout;
 
             var strByteArrayBlockToSend = utils.ByteArrayToHexString(byteArrayBlockToSend);
 
-            var hex_TryParse = utils.HexStringToByteArray(strByteArrayBlockToSend);
+            var OID_blockIndex = string.Format("{0}.{1}.{2}", OIDLibrary.dmsGraphicBlockBitmap, dmsGraphicIndex, blockIndex);
 
-            var OID_blockIndex = string.Format("{0}.{1}.{2}", $"1.3.6.1.4.1.1206.4.2.3.10.7.1.3", dmsGraphicIndex, blockIndex);
-
-            string resultGraphicTransparentColor;
+            string resultGraphicBlockBitmap;
             return utils.SetOID_ByteString(moduleUri, snmpVersion, readCommunity, writeCommunity,
                                         OID_blockIndex, null, null,
-                                        strByteArrayBlockToSend, strByteArrayBlockToSend, out resultGraphicTransparentColor, out result);
+                                        strByteArrayBlockToSend, strByteArrayBlockToSend, out resultGraphicBlockBitmap, out timeout);
         }
 
         public int GetDmsGraphicCRC(string moduleUri,
@@ -937,7 +919,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             //Leggo dmsGraphicID
             int dmsGraphicID = -1;
             string dmsGraphicIDstr = "";
-            if (utils.GetOID(moduleUri, snmpVersion, readCommunity, $"1.3.6.1.4.1.1206.4.2.3.10.6.1.7", null, dmsGraphicIndex, out dmsGraphicIDstr))
+            if (utils.GetOID(moduleUri, snmpVersion, readCommunity, OIDLibrary.dmsGraphicID, null, dmsGraphicIndex, out dmsGraphicIDstr))
                 Int32.TryParse(dmsGraphicIDstr, out dmsGraphicID);
 
             return dmsGraphicID;
@@ -1017,19 +999,19 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 int second_calculatedCrc = -1;
                 int third_calculatedCrc = -1;
 
-                calculatedCrc = cRC.CalculateGraphicCrc16_X25(graphBlock);
+                calculatedCrc = crc.CalculateGraphicCrc16_X25(graphBlock);
                 if (calculatedCrc != dmsGraphicCrc)
                 {
                     first_calculatedCrc = calculatedCrc;
                     algoUsed = "Crc16_X25_LastBlockFilledWithZero";
 
-                    calculatedCrc = cRC.CalculateGraphicCrc16_X25(graphBlockFilledWithZero);
+                    calculatedCrc = crc.CalculateGraphicCrc16_X25(graphBlockFilledWithZero);
                     if (calculatedCrc != dmsGraphicCrc)
                     {
                         second_calculatedCrc = calculatedCrc;
                         algoUsed = "Crc16_CCITTFalse";
 
-                        calculatedCrc = cRC.CalculateGraphicCrc16_CCITTFalse(graphBlock);
+                        calculatedCrc = crc.CalculateGraphicCrc16_CCITTFalse(graphBlock);
                         if (calculatedCrc != dmsGraphicCrc)
                         {
                             third_calculatedCrc = calculatedCrc;
@@ -1095,7 +1077,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                             GetGraphicData(moduleUri, snmpVersion, sNMPReadCommunity, graphEntry.dmsGraphicIndex, out dmsGraphicNameRead,
                                             out dmsGraphicStatus, out dmsGraphicIndex, out dmsGraphicNumber, out dmsGraphicID, out bool timeout, ref sbLogger);
 
-                            if (dmsGraphicStatus == 1)
+                            if (dmsGraphicStatus == (int)EnumDmsGraphicStatus.notUsed)
                             {
                                 sbLogger.AppendLine(string.Format("dmsGraphicIndex {0} is notUsed and can be used", dmsGraphicIndex));
 
@@ -1133,7 +1115,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                             var dmsGraphicID = -1;
                             GetGraphicData(moduleUri, snmpVersion, sNMPReadCommunity, graphEntry.dmsGraphicIndex, out dmsGraphicNameRead, out dmsGraphicStatus, out dmsGraphicIndex, out dmsGraphicNumber, out dmsGraphicID, out bool timeout, ref sbLogger);
 
-                            if ((dmsGraphicStatus == 1) || (dmsGraphicStatus == 4 && dmsGraphicNameRead.StartsWith("SWM_")))
+                            if ((dmsGraphicStatus == (int)EnumDmsGraphicStatus.notUsed) || (dmsGraphicStatus == (int)EnumDmsGraphicStatus.readyForUse && dmsGraphicNameRead.StartsWith("SWM_")))
                             {
                                 sbLogger.AppendLine(string.Format("randomly selected index {0}", index));
 
