@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Nito.HashAlgorithms;
-using System.Security.Cryptography;
-using Braroro.Elvovia.Libs.DependencyInjection;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 {
@@ -13,13 +11,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 	{
 
 		private readonly IUtils utils;
-		private readonly IDMSStatus dMSStatus;
+		private readonly IDMSStatus dmsStatus;
 
 
-		public DMSMessage(IUtils utils, IDMSStatus dMSStatus) 
+		public DMSMessage(IUtils utils, IDMSStatus dmsStatus) 
 		{
 			this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
-			this.dMSStatus = dMSStatus ?? throw new ArgumentNullException(nameof(dMSStatus));
+			this.dmsStatus = dmsStatus ?? throw new ArgumentNullException(nameof(dmsStatus));
 		}
 
 		public Dictionary<int,MessageData> GetDmsPermanentMessageEntries(string moduleUri, SnmpVersion snmpVersion,
@@ -29,10 +27,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
 			try{
 
-				string sID;
-				if(utils.GetOID(moduleUri,snmpVersion,sNMPReadCommunity,"1.3.6.1.4.1.1206.4.2.3.5.1.0",null,null,out sID)){
+				string valueFromSign;
+				if(utils.GetOID(moduleUri,snmpVersion,sNMPReadCommunity,OIDLibrary.dmsNumPermanentMsg,null,null,out valueFromSign)){
 
-					var intVal = int.Parse(sID); 
+					var intVal = int.Parse(valueFromSign); 
 
 					for(int i=1;i<=intVal;i++)
 					{
@@ -72,38 +70,38 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			dmsMessageRunTimePriority = -1;
 			dmsMessageBeacon = -1;dmsMessagePixelService = -1;dmsMessageCRC = -1;
 
-			string sID = "";
+			string valueFromSign = "";
 			try
 			{
 				#region GetMessageData
 				// dmsMessageMultiString oid "1.3.6.1.4.1.1206.4.2.3.5.8.1.3"
-				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.3",(int)memoryType,indexToRead,out sID)){
-					dmsMessageMultiString = sID;
+				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,OIDLibrary.dmsMessageMultiString,(int)memoryType,indexToRead,out valueFromSign)){
+					dmsMessageMultiString = valueFromSign;
 				}
 
 				// dmsMessageOwner oid "1.3.6.1.4.1.1206.4.2.3.5.8.1.4"
-				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.4",(int)memoryType,indexToRead,out sID)){
-					dmsMessageOwner = sID;
+				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,OIDLibrary.dmsMessageOwner,(int)memoryType,indexToRead,out valueFromSign)){
+					dmsMessageOwner = valueFromSign;
 				}
 
 				// dmsMessageRunTimePriority oid "1.3.6.1.4.1.1206.4.2.3.5.8.1.8"
-				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.8",(int)memoryType,indexToRead,out sID)){
-					int.TryParse(sID,out dmsMessageRunTimePriority);
+				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,OIDLibrary.dmsMessageRunTimePriority,(int)memoryType,indexToRead,out valueFromSign)){
+					int.TryParse(valueFromSign,out dmsMessageRunTimePriority);
 				}
 
 				// dmsMessageBeacon OID "1.3.6.1.4.1.1206.4.2.3.5.8.1.6"
-				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,".1.3.6.1.4.1.1206.4.2.3.5.8.1.6",(int)memoryType,indexToRead,out sID)){
-					int.TryParse(sID,out dmsMessageBeacon);
+				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,OIDLibrary.dmsMessageBeacon,(int)memoryType,indexToRead,out valueFromSign)){
+					int.TryParse(valueFromSign,out dmsMessageBeacon);
 				}
 
 				// dmsMessagePixelService OID "1.3.6.1.4.1.1206.4.2.3.5.8.1.7"
-				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,".1.3.6.1.4.1.1206.4.2.3.5.8.1.7",(int)memoryType,indexToRead,out sID)){
-					int.TryParse(sID,out dmsMessagePixelService);
+				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,OIDLibrary.dmsMessagePixelService,(int)memoryType,indexToRead,out valueFromSign)){
+					int.TryParse(valueFromSign,out dmsMessagePixelService);
 				}
 
 				// dmsMessageCRC, oid ".1.3.6.1.4.1.1206.4.2.3.5.8.1.5"
-				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,".1.3.6.1.4.1.1206.4.2.3.5.8.1.5",(int)memoryType,indexToRead,out sID)){
-					int.TryParse(sID,out dmsMessageCRC);
+				if(utils.GetOID(moduleUri,snmpVersion,readCommunity,OIDLibrary.dmsMessageCRC,(int)memoryType,indexToRead,out valueFromSign)){
+					int.TryParse(valueFromSign,out dmsMessageCRC);
 				}
 				#endregion
 			}
@@ -120,15 +118,15 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
 			try
 			{
-				Dictionary<string,string> dCommand=null;
-				List<string> oidList = new List<string>(); oidList.Add("1.3.6.1.4.1.1206.4.2.3.3.1.0");
-				utils.GetOIDs(moduleUri, snmpVersion ,sNMPReadCommunity, oidList,null ,null,out dCommand,out timeout);
+				Dictionary<string,string> valuesFromSign=null;
+				List<string> oidList = new List<string>(); oidList.Add(OIDLibrary.dmsNumFonts);
+				utils.GetOIDs(moduleUri, snmpVersion ,sNMPReadCommunity, oidList,null ,null,out valuesFromSign,out timeout);
 
-				if (dCommand!=null && dCommand.Count>0)
+				if (valuesFromSign!=null && valuesFromSign.Count>0)
 				{
-					int varbindIndex = -1;
-					if(int.TryParse(dCommand["1.3.6.1.4.1.1206.4.2.3.3.1.0"],out varbindIndex)){
-						for(int fontIndex = 1;fontIndex <= varbindIndex;fontIndex++)
+					int dmsNumFonts = -1;
+					if(int.TryParse(valuesFromSign[OIDLibrary.dmsNumFonts],out dmsNumFonts)){
+						for(int fontIndex = 1;fontIndex <= dmsNumFonts;fontIndex++)
 						{
 							string dmsFontName;int dmsFontHeight;
 							GetFont(moduleUri,snmpVersion,sNMPReadCommunity,fontIndex,out dmsFontName, out dmsFontHeight);
@@ -156,19 +154,19 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 		{
 			dmsFontName =  "";
 			dmsFontHeight = -1 ;
-			string sID = "";
+			string valueFromSign = "";
 
 			try
 			{
 				// dmsFontName "1.3.6.1.4.1.1206.4.2.3.3.2.1.3"
-				if(utils.GetOID(moduleUri, snmpVersion,readCommunity, "1.3.6.1.4.1.1206.4.2.3.3.2.1.3", null,indexToRead, out sID))
+				if(utils.GetOID(moduleUri, snmpVersion,readCommunity, OIDLibrary.dmsFontName, null,indexToRead, out valueFromSign))
 				{
-					dmsFontName = sID;
+					dmsFontName = valueFromSign;
 				}
 				// dmsFontHeight "1.3.6.1.4.1.1206.4.2.3.3.2.1.4"
-				if(utils.GetOID(moduleUri, snmpVersion,readCommunity, "1.3.6.1.4.1.1206.4.2.3.3.2.1.4", null,indexToRead, out sID))
+				if(utils.GetOID(moduleUri, snmpVersion,readCommunity, OIDLibrary.dmsFontHeight, null,indexToRead, out valueFromSign))
 				{
-					int.TryParse(sID,out dmsFontHeight);
+					int.TryParse(valueFromSign,out dmsFontHeight);
 				}
 				
 			}
@@ -210,7 +208,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 		{
 			int iMessageTimeRemaining = -1;
 			bool timeout;
-			return this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity, writeCommunity,"1.3.6.1.4.1.1206.4.2.3.6.4.0",null,null,minutes,minutes,out iMessageTimeRemaining,out timeout);
+			return this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity, writeCommunity,OIDLibrary.dmsMessageTimeRemaining,null,null,minutes,minutes,out iMessageTimeRemaining,out timeout);
 		}
 
 
@@ -220,7 +218,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			EnumDmsMessageStatus messageStatus = EnumDmsMessageStatus.unknown;
 			// set teh messageStatus on validateReq
 			// oid dmsChangeableMessageStatus, table dmsChangeableMessageTable, dmsMessageNumber, dmsMessageStatus
-			if(this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity, writeCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.9",(int)EnumDmsMessageMemoryType.changeable,iDmsMessageNumber,(int)statusReq,(int)desiredResponse,out int iMessageStatusResult,out bool timeout))
+			if(this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity, writeCommunity,OIDLibrary.dmsMessageStatus,(int)EnumDmsMessageMemoryType.changeable,iDmsMessageNumber,(int)statusReq,(int)desiredResponse,out int iMessageStatusResult,out bool timeout))
 			{
 				messageStatus = (EnumDmsMessageStatus)iMessageStatusResult;
 			}
@@ -235,17 +233,17 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			try
 			{
 				// Set MultiString on message number 1; dmsMessageMultiString OID "1.3.6.1.4.1.1206.4.2.3.5.8.1.3"
-				res = utils.SetOID_String(moduleUri, snmpVersion, readCommunity,writeCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.3",(int)EnumDmsMessageMemoryType.changeable,1,multiString,multiString,out string multiStringResult, out timeout);
+				res = utils.SetOID_String(moduleUri, snmpVersion, readCommunity,writeCommunity,OIDLibrary.dmsMessageMultiString,(int)EnumDmsMessageMemoryType.changeable,1,multiString,multiString,out string multiStringResult, out timeout);
 				if(!res){
 					return res;
 				}
 				// Set MessageOwner on message number 1; dmsMessageOwner OID "1.3.6.1.4.1.1206.4.2.3.5.8.1.4"
-				res = utils.SetOID_String(moduleUri, snmpVersion, readCommunity,writeCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.4",(int)EnumDmsMessageMemoryType.changeable,1,messageOwner,messageOwner, out string multiMessageOwnerResult, out timeout);
+				res = utils.SetOID_String(moduleUri, snmpVersion, readCommunity,writeCommunity,OIDLibrary.dmsMessageOwner,(int)EnumDmsMessageMemoryType.changeable,1,messageOwner,messageOwner, out string multiMessageOwnerResult, out timeout);
 				if(!res){
 					return res;
 				}
 				// Set RunTimePriority on message number 1
-				res = this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity,"1.3.6.1.4.1.1206.4.2.3.5.8.1.8",(int)EnumDmsMessageMemoryType.changeable,1,runTimePriority,runTimePriority,out int iResult,out timeout);
+				res = this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity,OIDLibrary.dmsMessageRunTimePriority,(int)EnumDmsMessageMemoryType.changeable,1,runTimePriority,runTimePriority,out int iResult,out timeout);
 
 				return res;
 			}
@@ -261,15 +259,15 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			try
 			{
 				#region MyCrcCalcs
-				byte[] baMultiStringBytes2 = System.Text.Encoding.Default.GetBytes(strMultiString);
-				byte[] baMultiStringBytes3 = new byte[baMultiStringBytes2.Length+2];
-				Array.Copy(baMultiStringBytes2,baMultiStringBytes3,baMultiStringBytes2.Length);
+				byte[] multiStringBytes = System.Text.Encoding.Default.GetBytes(strMultiString);
+				byte[] bytesToHash = new byte[multiStringBytes.Length+2];
+				Array.Copy(multiStringBytes,bytesToHash,multiStringBytes.Length);
 				//  case 1:  beacon(on,flashing), pixelService(on,off) 
-				baMultiStringBytes3[baMultiStringBytes3.Length-2] = (byte)dmsMessageBeacon;
-				baMultiStringBytes3[baMultiStringBytes3.Length-1] = (byte)dmsMessagePixelService;
+				bytesToHash[bytesToHash.Length-2] = (byte)dmsMessageBeacon;
+				bytesToHash[bytesToHash.Length-1] = (byte)dmsMessagePixelService;
 
 				var x25HashAlgo = CRC16.Definition.X25.Create();
-				var resx25 = x25HashAlgo.ComputeHash(baMultiStringBytes3);
+				var resx25 = x25HashAlgo.ComputeHash(bytesToHash);
 
 				iCRC = (ushort)BitConverter.ToInt16(resx25.Reverse().ToArray(),0);
 				#endregion
@@ -286,12 +284,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			try
 			{
 				#region MyCrcCalcs
-				byte[] baMultiStringBytes2 = System.Text.Encoding.Default.GetBytes(strMultiString);
+				byte[] multiStringBytes = System.Text.Encoding.Default.GetBytes(strMultiString);
 
-				var x25HashAlgo = CRC16.Definition.CcittFalse.Create();
-				var resx25 = x25HashAlgo.ComputeHash(baMultiStringBytes2);
+				var ccittFalseHashAlgo = CRC16.Definition.CcittFalse.Create();
+				var resCcittFalse = ccittFalseHashAlgo.ComputeHash(multiStringBytes);
 
-				iCRC = (ushort)BitConverter.ToInt16(resx25,0);
+				iCRC = (ushort)BitConverter.ToInt16(resCcittFalse,0);
 				#endregion
 			}
 			catch(Exception)
@@ -351,16 +349,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			try
 			{
 
-				// convert to bytta array
-				this.utils.HexStringToByteArray(sDmsActivateMessage);
 
 				// Now send the full string
 				// Set OID: dmsActivateMessage "1.3.6.1.4.1.1206.4.2.3.6.3.0"
 				res = this.utils.SetOID_ByteString(
 					moduleUri, snmpVersion, readCommunity, writeCommunity,
-					"1.3.6.1.4.1.1206.4.2.3.6.3.0",
+					OIDLibrary.dmsActivateMessage,
 					null, null, sDmsActivateMessage, sDmsActivateMessage,
-					out string newstrMessageCRC, out bool actmessagetimeout
+					out string valueFromSign, out bool timeout
 				);
 			}
 			catch (Exception e)
@@ -402,38 +398,37 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 }
 
 
-				List<string> oidList = new List<string>();
 				//dmsActivateMessage .1.3.6.1.4.1.1206.4.2.3.6.3.0
-				oidList = activationString.Split(';').ToList<string>();
+				List<string> activationFields = activationString.Split(';').ToList<string>();
 
 				string hexString = "";
 
 
-				foreach (string oidString in oidList)
+				foreach (string activationField in activationFields)
 				{
-					if (oidString.StartsWith("duration"))
+					if (activationField.StartsWith("duration"))
 					{
-						string strVal = int.Parse(oidString.Split('=')[1]).ToString("X4");
+						string strVal = int.Parse(activationField.Split('=')[1]).ToString("X4");
 						hexString += strVal;
 					}
-					else if (oidString.StartsWith("activationPriority"))
+					else if (activationField.StartsWith("activationPriority"))
 					{
-						string strVal = int.Parse(oidString.Split('=')[1]).ToString("X2");
+						string strVal = int.Parse(activationField.Split('=')[1]).ToString("X2");
 						hexString += strVal;
 					}
-					else if (oidString.StartsWith("messageType"))
+					else if (activationField.StartsWith("messageType"))
 					{
-						string strVal = int.Parse(oidString.Split('=')[1]).ToString("X2");
+						string strVal = int.Parse(activationField.Split('=')[1]).ToString("X2");
 						hexString += strVal;
 					}
-					else if (oidString.StartsWith("messageNumber"))
+					else if (activationField.StartsWith("messageNumber"))
 					{
-						string strVal = int.Parse(oidString.Split('=')[1]).ToString("X4");
+						string strVal = int.Parse(activationField.Split('=')[1]).ToString("X4");
 						hexString += strVal;
 					}
-					else if (oidString.StartsWith("crc"))
+					else if (activationField.StartsWith("crc"))
 					{
-						string strVal = int.Parse(oidString.Split('=')[1]).ToString("X4");
+						string strVal = int.Parse(activationField.Split('=')[1]).ToString("X4");
 						hexString += strVal;
 					}
 					
@@ -460,7 +455,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
 				// lets bypass the error when it has phase error
 				bool timeout = false;
-				DMSShortErrorStatus dmsShortErrorStatus = this.dMSStatus.GetDmsShortErrorStatus(moduleUri, snmpVersion, readCommunity,out timeout);
+				DMSShortErrorStatus dmsShortErrorStatus = this.dmsStatus.GetDmsShortErrorStatus(moduleUri, snmpVersion, readCommunity,out timeout);
 				if (dmsShortErrorStatus != null && dmsShortErrorStatus.isMessageErrorIncluded)
 				{
 					//We have to send the activation request 2 times if we have phase dialog issue
@@ -503,9 +498,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 			try
 			{
 
-				int iMsgCustomIndex = -1;
-
-				iMsgCustomIndex = 1;
+				int iMsgCustomIndex = 1;
 
 				// If we can reserve the message, continue
 				if (iMsgCustomIndex != -1)
@@ -546,8 +539,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
 					// read back messageData. Let's verify what have we got back from sign
 					GetDmsMessageData(moduleUri, snmpVersion, readCommunity,EnumDmsMessageMemoryType.changeable,1,
-						out string dmsMessageMultiString1,out string dmsMessageOwner1,out int dmsMessageRunTimePriority1,out int dmsMessageBeacon1,
-						out int dmsMessagePixelService1, out int dmsMessageCRC);
+						out string dmsMessageMultiString,out string dmsMessageOwner,out int dmsMessageRunTimePriority,out int dmsMessageBeacon,
+						out int dmsMessagePixelService, out int dmsMessageCRC);
 
 					// if valid and there was a CRC present (!= -1)
 					if (signStatus == EnumDmsMessageStatus.valid)
@@ -569,7 +562,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 							#endregion
 							res = true;
 							int calculatedCrc = -1;
-							if(VerifyMessageCRC(multiString,dmsMessageCRC,bypassCrc, dmsMessageBeacon1, dmsMessagePixelService1,out calculatedCrc, ref sbLog))
+							if(VerifyMessageCRC(multiString,dmsMessageCRC,bypassCrc, dmsMessageBeacon, dmsMessagePixelService,out calculatedCrc, ref sbLog))
 							{
 								messageCRC = (ushort)calculatedCrc;
 								dmsMessageNumberToActivate = iMsgCustomIndex;

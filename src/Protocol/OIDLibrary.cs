@@ -30,7 +30,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
         public const string dmsMessageMultiString = "1.3.6.1.4.1.1206.4.2.3.5.8.1.3";
         public const string dmsMessageOwner = "1.3.6.1.4.1.1206.4.2.3.5.8.1.4";
         public const string dmsMessageCRC = ".1.3.6.1.4.1.1206.4.2.3.5.8.1.5";
-        public const string dmsMessgeBeacon = ".1.3.6.1.4.1.1206.4.2.3.5.8.1.6";
+        public const string dmsMessageBeacon = ".1.3.6.1.4.1.1206.4.2.3.5.8.1.6";
         public const string dmsMessagePixelService = ".1.3.6.1.4.1.1206.4.2.3.5.8.1.7";
         public const string dmsMessageRunTimePriority = "1.3.6.1.4.1.1206.4.2.3.5.8.1.8";
         public const string dmsMessageStatus = "1.3.6.1.4.1.1206.4.2.3.5.8.1.9";
