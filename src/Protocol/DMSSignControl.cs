@@ -1,31 +1,24 @@
 using System;
-using System.Dynamic;
-using System.Collections.Concurrent;
-
-
-
-using System.Runtime.CompilerServices;
-using Braroro.Elvovia.Libs.DependencyInjection;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 {
     public class DMSSignControl : IDMSSignControl
     {
         private readonly IUtils utils;
-        public DMSSignControl(IUtils _utils) 
+        public DMSSignControl(IUtils utils) 
         {
-			this.utils = _utils ?? throw new ArgumentNullException(nameof(_utils));
+			this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
         }
                 
         #region GET
         public EnumDmsControlMode GetDmsControlMode(string moduleUri, SnmpVersion snmpVersion, string readCommunity)
         {
             int val = -1;
-            string sID = string.Empty;
+            string valueFromSign = string.Empty;
             
-            if (this.utils.GetOID(moduleUri, snmpVersion, readCommunity,"1.3.6.1.4.1.1206.4.2.3.6.1.0", null, null, out sID))
+            if (this.utils.GetOID(moduleUri, snmpVersion, readCommunity,OIDLibrary.dmsControlMode, null, null, out valueFromSign))
             {
-                int.TryParse(sID, out val);
+                int.TryParse(valueFromSign, out val);
             }
 
             return (EnumDmsControlMode)val;
@@ -46,7 +39,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 if (!heatingOn)
                 {   
                     // oid: dmsSSBitmap, table dmsIntensitySSBTable
-                    this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity, "1.3.6.1.4.1.1206.4.2.6.7.3.1.5.3.1", null,null,0,0,out ssbRes, out timeout);
+                    this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity, OIDLibrary.auxIOv2PortValue, null,null,0,0,out ssbRes, out timeout);
                     if (ssbRes == 0)
                     {
                         return true;
@@ -55,10 +48,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                 else
                 {
                     // oid: dmsSSBitmap, table dmsIntensitySSBTable
-                    this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity,"1.3.6.1.4.1.1206.4.2.6.7.3.1.5.3.1",null,null, 4, 4, out ssbRes, out timeout);
+                    this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity,OIDLibrary.auxIOv2PortValue,null,null, 4, 4, out ssbRes, out timeout);
                     if (ssbRes == 4)
                     {
-                        this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity,"1.3.6.1.4.1.1206.4.2.6.7.3.1.5.3.1",null,null, 0x0c,0x0c, out ssbRes, out timeout);
+                        this.utils.SetOID_Int(moduleUri, snmpVersion, readCommunity,writeCommunity,OIDLibrary.auxIOv2PortValue,null,null, 0x0c,0x0c, out ssbRes, out timeout);
                         if (ssbRes == 0x0c)
                         {
                             return true;
@@ -78,7 +71,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             try
             {   
                 // oid dmsIllumControl
-                this.utils.SetOID_Int(moduleUri, snmpVersion, snmpReadCommunity,snmpWriteCommunity,"1.3.6.1.4.1.1206.4.2.3.7.1.0",null,null,(int)mode,(int)mode,out int destIllumMode,out timeout);
+                this.utils.SetOID_Int(moduleUri, snmpVersion, snmpReadCommunity,snmpWriteCommunity,OIDLibrary.dmsIllumControl,null,null,(int)mode,(int)mode,out int destIllumMode,out timeout);
             }
             catch (Exception) { return; }
             return;
@@ -90,7 +83,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             try{
                 int res;
-                this.utils.SetOID_Int(moduleUri, snmpVersion, snmpReadCommunity,snmpWriteCommunity,"1.3.6.1.4.1.1206.4.2.3.7.6.0",null,null, manLevel, manLevel, out res, out timeout);
+                this.utils.SetOID_Int(moduleUri, snmpVersion, snmpReadCommunity,snmpWriteCommunity,OIDLibrary.dmsIllumManLevel,null,null, manLevel, manLevel, out res, out timeout);
             }
             catch (Exception) { return; }
             return;

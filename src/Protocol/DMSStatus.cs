@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Dynamic;
-using System.Collections.Concurrent;
-
-
-using System.Runtime.CompilerServices;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 {
     public class DMSStatus : IDMSStatus
     {
         private readonly IUtils utils;
-        public DMSStatus(IUtils _utils) 
+        public DMSStatus(IUtils utils) 
         {
-			this.utils = _utils ?? throw new ArgumentNullException(nameof(_utils));
+			this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
         }
 
 
@@ -42,25 +37,25 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
 
             List<string> oidList = new List<string>();
-            oidList.Add("1.3.6.1.4.1.1206.4.2.3.9.7.1.0");
+            oidList.Add(OIDLibrary.shortErrorStatus);
 
-            Dictionary<string, string> dCommand;
+            Dictionary<string, string> valuesFromSign;
 
-            this.utils.GetOIDs(moduleUri, snmpVersion, readCommunity, oidList,null,null,out dCommand, out timeout);
+            this.utils.GetOIDs(moduleUri, snmpVersion, readCommunity, oidList,null,null,out valuesFromSign, out timeout);
 
-            if (dCommand == null)
+            if (valuesFromSign == null)
             {
                 return null;
             }
             if (timeout) { return null; }
             try {
 
-                if (dCommand["1.3.6.1.4.1.1206.4.2.3.9.7.1.0"] == null)
+                if (valuesFromSign[OIDLibrary.shortErrorStatus] == null)
                 {
                     return null;
                 }
             }catch(Exception) { }
-            if (!int.TryParse(dCommand["1.3.6.1.4.1.1206.4.2.3.9.7.1.0"], out iShortErrorStatusValue))
+            if (!int.TryParse(valuesFromSign[OIDLibrary.shortErrorStatus], out iShortErrorStatusValue))
             {
                 return null;
             }

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 {
     public interface IDMSSignControl
