@@ -17,20 +17,20 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 {
     public class DiagnosticStatus : IDiagnosticStatus
     {
-        private DMSMessage dMSMessage;
+        private DMSMessage dmsMessage;
         private readonly IUtils utils;
         private readonly IStatusCache statusCache;
-        private readonly INTCIP1203Config nTCIP1203Config;
+        private readonly INTCIP1203Config ntcip1203Config;
         private readonly ITaskDiagnosticConfig taskDiagnosticConfig;
         private readonly IAlarmManagerClient alarmManagerClient;
         private readonly IMessageBroker messageBroker;
 
-        public DiagnosticStatus(DMSMessage dMSMessage, IUtils utils, IStatusCache statusCache, INTCIP1203Config nTCIP1203Config, ITaskDiagnosticConfig taskDiagnosticConfig, IAlarmManagerClient alarmManagerClient, IMessageBroker messageBroker)
+        public DiagnosticStatus(DMSMessage dmsMessage, IUtils utils, IStatusCache statusCache, INTCIP1203Config ntcip1203Config, ITaskDiagnosticConfig taskDiagnosticConfig, IAlarmManagerClient alarmManagerClient, IMessageBroker messageBroker)
         {
-            this.dMSMessage = dMSMessage ?? throw new ArgumentNullException(nameof(dMSMessage));
+            this.dmsMessage = dmsMessage ?? throw new ArgumentNullException(nameof(dmsMessage));
             this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
             this.statusCache = statusCache ?? throw new ArgumentNullException(nameof(statusCache));
-            this.nTCIP1203Config = nTCIP1203Config ?? throw new ArgumentNullException(nameof(nTCIP1203Config));
+            this.ntcip1203Config = ntcip1203Config ?? throw new ArgumentNullException(nameof(ntcip1203Config));
             this.taskDiagnosticConfig = taskDiagnosticConfig ?? throw new ArgumentNullException(nameof(taskDiagnosticConfig));
             this.alarmManagerClient = alarmManagerClient ?? throw new ArgumentNullException(nameof(alarmManagerClient));
             this.messageBroker = messageBroker ?? throw new ArgumentNullException(nameof(messageBroker));
@@ -57,7 +57,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
         private void GetDiagnosticSign(SignDTO sign)
         {
-            foreach (ModuleMultiDTO dTModul in sign.Modules)
+            foreach (ModuleMultiDTO module in sign.Modules)
             {
                 Logger.Debug($"SignId: {sign.SignId}. Modules count: {sign.Modules.Count}", nameof(GetDiagnosticSign));
                 try
@@ -83,7 +83,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                     Dictionary<string, string> dmsParametersOIDs = null;
                     bool CommError = false;
-                    utils.GetOIDs(dTModul.Uri, sign.SnmpVersion, sign.ReadCommunity, listOIDs, null, null, out dmsParametersOIDs, out CommError);
+                    utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, listOIDs, null, null, out dmsParametersOIDs, out CommError);
 
                     int dmsParametersErrorStatus = -1;
                     bool error_commError = false;
@@ -105,7 +105,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     int manualLevel = -1;
                     int dmsRgbBacklightMode = -1;
                     int controlMode = -1;
-                    int dmsActivateMsgError = -1;
+                    int dmsControllerErrorStatus = -1;
                     int dmsClimateCtrlStatus_Cnt = 0;
                     int dmsTempSensorStatus_Cnt = 0;
                     int dmsLightSensorStatus_Cnt = 0;
@@ -165,63 +165,63 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 }
 
                                 int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.6.1.0"], out controlMode);                                       // controlMode
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.10.0"], out dmsActivateMsgError);
+                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.10.0"], out dmsControllerErrorStatus);
                                 int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.16.0"], out dmsClimateCtrlStatus_Cnt);
                                 int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.35.0"], out dmsTempSensorStatus_Cnt);
                                 int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.29.0"], out dmsLightSensorStatus_Cnt);
                                 int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.32.0"], out dmsHumiditySensorErrorStatus_Cnt);
 
-                                if (dTModul.alarm_MessageWithHighPrioFromOtherSource)
+                                if (module.alarm_MessageWithHighPrioFromOtherSource)
                                 {
                                     string msgOwner;
                                     string msg;
                                     int msgPrio;
-                                    int outStatus;
-                                    int msgNumber;
+                                    int msgBeacon;
+                                    int msgPixelService;
                                     int msgCrc;
-                                    dMSMessage.GetDmsMessageData(dTModul.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.currentBuffer, 1, out msg, out msgOwner, out msgPrio, out outStatus, out msgNumber, out msgCrc);
+                                    dmsMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.currentBuffer, 1, out msg, out msgOwner, out msgPrio, out msgBeacon, out msgPixelService, out msgCrc);
 
-                                    if (msgOwner != nTCIP1203Config.MessageOwner && msg != "" && msgPrio > nTCIP1203Config.MessagePriority)
+                                    if (msgOwner != ntcip1203Config.MessageOwner && msg != "" && msgPrio > ntcip1203Config.MessagePriority)
                                     {
                                         string sAlarm = $"Message With High Prio end-or From external Source MessageOwner: '{msgOwner}'; MessageRunPriority: {msgPrio}";
-                                        Alarm alarm = NewAlarm(sign, dTModul, "GEN003", sAlarm);
+                                        Alarm alarm = NewAlarm(sign, module, "GEN003", sAlarm);
                                         alarms.Add(alarm);
                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                     }
                                     else
                                     {
-                                        dTModul.alarm_MessageWithHighPrioFromOtherSource = false;
+                                        module.alarm_MessageWithHighPrioFromOtherSource = false;
                                     }
                                 }
 
-                                if (dTModul.alarm_DesiredMessageNotSet_Generic)
+                                if (module.alarm_DesiredMessageNotSet_Generic)
                                 {
                                     string sAlarm = $"Desired Message not set";
-                                    Alarm alarm = NewAlarm(sign, dTModul, "GEN004", sAlarm);
+                                    Alarm alarm = NewAlarm(sign, module, "GEN004", sAlarm);
                                     alarms.Add(alarm);
                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                 }
 
-                                if (dTModul.alarm_DesiredMessageNotSet_GraphicNotUploaded)
+                                if (module.alarm_DesiredMessageNotSet_GraphicNotUploaded)
                                 {
                                     string sAlarm = $"Desired Message not set. Graphic not uploaded";
-                                    Alarm alarm = NewAlarm(sign, dTModul, "GEN005", sAlarm);
+                                    Alarm alarm = NewAlarm(sign, module, "GEN005", sAlarm);
                                     alarms.Add(alarm);
                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                 }
 
-                                if (dTModul.alarm_DesiredMessageNotSet_MessageNotDefined)
+                                if (module.alarm_DesiredMessageNotSet_MessageNotDefined)
                                 {
                                     string sAlarm = $"Desired Message not set. Message not defined";
-                                    Alarm alarm = NewAlarm(sign, dTModul, "GEN006", sAlarm);
+                                    Alarm alarm = NewAlarm(sign, module, "GEN006", sAlarm);
                                     alarms.Add(alarm);
                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                 }
 
-                                if (dTModul.alarm_DesiredMessageNotSet_ActivationFailed)
+                                if (module.alarm_DesiredMessageNotSet_ActivationFailed)
                                 {
                                     string sAlarm = $"Desired Message not set. Activation failed";
-                                    Alarm alarm = NewAlarm(sign, dTModul, "GEN007", sAlarm);
+                                    Alarm alarm = NewAlarm(sign, module, "GEN007", sAlarm);
                                     alarms.Add(alarm);
                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                 }
@@ -239,7 +239,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                                 if ((error_temperature || error_criticalTemperature) && dmsTempSensorStatus_Cnt > 0)
                                 {
-                                    Logger.Debug($"SignId: {dTModul.SignId} ModuleId {dTModul.ModuleId} uri: {dTModul.Uri}: TemperatureWarningIncluded", nameof(GetDiagnosticSign));
+                                    Logger.Debug($"SignId: {module.SignId} ModuleId {module.ModuleId} uri: {module.Uri}: TemperatureWarningIncluded", nameof(GetDiagnosticSign));
                                     for (int i = 1; i <= dmsTempSensorStatus_Cnt; i++)
                                     {
                                         listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.36.1.8." + i.ToString().Trim());
@@ -288,43 +288,43 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 //COMMERROR
                                 if (error_commError)
                                 {
-                                    Logger.Info($"SignId: {dTModul.SignId} CommunicationsError");
+                                    Logger.Info($"SignId: {module.SignId} CommunicationsError");
                                 }
 
                                 if (error_attachedDeviceError)
                                 {
                                     string sAlarm = "Attached Device error: ";
-                                    Alarm alarm = NewAlarm(sign, dTModul, "DIA017", sAlarm);
+                                    Alarm alarm = NewAlarm(sign, module, "DIA017", sAlarm);
                                     alarms.Add(alarm);
                                 }
 
                                 //LAMPERROR
                                 if (error_lampError)
                                 {
-                                    Logger.Info($"SignId: {dTModul.SignId} LampError");
+                                    Logger.Info($"SignId: {module.SignId} LampError");
                                 }
 
                                 //DRUM ERROR
                                 if (error_drumSignRotorError)
                                 {
-                                    Logger.Info($"SignId: {dTModul.SignId} DrumSignRotorError");
+                                    Logger.Info($"SignId: {module.SignId} DrumSignRotorError");
                                 }
 
                                 if (controlMode == (int)Enumerates.enumControlMode.Local)
                                 {
-                                    Alarm alarm = NewAlarm(sign, dTModul, "GEN002", "Control Mode is Local");
+                                    Alarm alarm = NewAlarm(sign, module, "GEN002", "Control Mode is Local");
                                     alarms.Add(alarm);
                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                 }
 
                                 //Show parameters Error Status
-                                if (dmsActivateMsgError > 0)
+                                if (dmsControllerErrorStatus > 0)
                                 {
-                                    bool otherError = (dmsActivateMsgError & 0x0001) != 0;
-                                    bool promError = (dmsActivateMsgError & 0x0002) != 0;
-                                    bool PPError = (dmsActivateMsgError & 0x0004) != 0;
-                                    bool ramError = (dmsActivateMsgError & 0x0008) != 0;
-                                    bool controllerToDisplayError = (dmsActivateMsgError & 0x0010) != 0;
+                                    bool otherError = (dmsControllerErrorStatus & (int)ControllerErrorFlags.otherControllerError) != 0;
+                                    bool promError = (dmsControllerErrorStatus & (int)ControllerErrorFlags.PROMError) != 0;
+                                    bool PPError = (dmsControllerErrorStatus & (int)ControllerErrorFlags.ProgramProcessorError) != 0;
+                                    bool ramError = (dmsControllerErrorStatus & (int)ControllerErrorFlags.RAMError) != 0;
+                                    bool controllerToDisplayError = (dmsControllerErrorStatus & (int)ControllerErrorFlags.ControllerToDisplayInterfaceError) != 0;
 
                                     string msg = "Controller error: ";
                                     if (otherError)
@@ -353,14 +353,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                         msg = msg.Remove(msg.Length - 3);
                                     }
 
-                                    Alarm alarm = NewAlarm(sign, dTModul, "DIA015", msg);
+                                    Alarm alarm = NewAlarm(sign, module, "DIA015", msg);
                                     alarms.Add(alarm);
                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Expired);
                                 }
                                 //Obtenir Informació OIDs en error
                                 if (listErrorOids.Count > 0)
                                 {
-                                    utils.GetOIDs(dTModul.Uri, sign.SnmpVersion, sign.ReadCommunity, listErrorOids, null, null, out dmsParametersOIDs, out CommError);
+                                    utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, listErrorOids, null, null, out dmsParametersOIDs, out CommError);
                                     string auxString = "";
                                     string curOid = "";
 
@@ -377,7 +377,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 {
                                                     if (int.Parse(auxString) != (int)Enumerates.enumTempSensorStatus.Normal)
                                                     {
-                                                        Alarm alarm = NewAlarm(sign, dTModul, "DIA007", "Light sensor warning", "Light sensor unit", auxCntTemp.ToString());
+                                                        Alarm alarm = NewAlarm(sign, module, "DIA007", "Light sensor warning", "Light sensor unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                     }
@@ -399,7 +399,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                         {
                                             if (auxString == "1")
                                             {
-                                                Alarm alarm = NewAlarm(sign, dTModul, "GEN001", "Door open");
+                                                Alarm alarm = NewAlarm(sign, module, "GEN001", "Door open");
                                                 alarms.Add(alarm);
                                                 diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                             }
@@ -419,7 +419,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 {
                                                     if (int.Parse(auxString) != (int)Enumerates.enumTempSensorStatus.Normal)
                                                     {
-                                                        Alarm alarm = NewAlarm(sign, dTModul, "DIA012", "Humidity sensor warning", "Humidity sensor unit", auxCntTemp.ToString());
+                                                        Alarm alarm = NewAlarm(sign, module, "DIA012", "Humidity sensor warning", "Humidity sensor unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                     }
@@ -456,7 +456,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                     if (int.Parse(curTempSensorStatus) != (int)Enumerates.enumTempSensorStatus.Normal)
                                                     {
                                                         string temperatureSensorDescr = $"Temperature sensor {curTempSensorStatusDescr} in error status";
-                                                        Alarm alarm = NewAlarm(sign, dTModul, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
+                                                        Alarm alarm = NewAlarm(sign, module, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                     }
@@ -477,7 +477,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                     if (curCurrentTempInt >= curHighWaarningSettingInt)
                                                     {
                                                         string temperatureSensorDescr = $"Temperature sensor {curTempSensorStatusDescr} High Temperature Warning {curCurrentTempInt} >= {curHighWaarningSettingInt}";
-                                                        Alarm alarm = NewAlarm(sign, dTModul, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
+                                                        Alarm alarm = NewAlarm(sign, module, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                     }
@@ -498,7 +498,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                     if (curCurrentTempInt >= curHighCriticalSettingInt)
                                                     {
                                                         string temperatureSensorDescr = $"Temperature sensor {curTempSensorStatusDescr} High Temperature Critical {curCurrentTempInt} >= {curHighCriticalSettingInt}";
-                                                        Alarm alarm = NewAlarm(sign, dTModul, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
+                                                        Alarm alarm = NewAlarm(sign, module, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                     }
@@ -525,7 +525,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 {
                                                     if (int.Parse(auxString) != (int)Enumerates.enumTempSensorStatus.Normal)
                                                     {
-                                                        Alarm alarm = NewAlarm(sign, dTModul, "DIA013", "Climate Ctrl error", "Climate Ctrl unit", auxCntTemp.ToString());
+                                                        Alarm alarm = NewAlarm(sign, module, "DIA013", "Climate Ctrl error", "Climate Ctrl unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                     }
@@ -615,19 +615,19 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 //Pixelerror
                                                 if (auxFail * 100 >= 10d)
                                                 {
-                                                    Alarm alarm = NewAlarm(sign, dTModul, "DIA002", "Pixel error. " + extraData, "Pixel failure percentage", auxFail.ToString("P"));
+                                                    Alarm alarm = NewAlarm(sign, module, "DIA002", "Pixel error. " + extraData, "Pixel failure percentage", auxFail.ToString("P"));
                                                     alarms.Add(alarm);
                                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                 }
                                                 else if (auxFail * 100 >= 8d)
                                                 {
-                                                    Alarm alarm = NewAlarm(sign, dTModul, "DIA006", "Pixel major warning. " + extraData, "Pixel failure percentage", auxFail.ToString("P"));
+                                                    Alarm alarm = NewAlarm(sign, module, "DIA006", "Pixel major warning. " + extraData, "Pixel failure percentage", auxFail.ToString("P"));
                                                     alarms.Add(alarm);
                                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                 }
                                                 else
                                                 {
-                                                    Alarm alarm = NewAlarm(sign, dTModul, "DIA016", "Pixel minor warning. " + extraData, "Pixel failure percentage", auxFail.ToString("P"));
+                                                    Alarm alarm = NewAlarm(sign, module, "DIA016", "Pixel minor warning. " + extraData, "Pixel failure percentage", auxFail.ToString("P"));
                                                     alarms.Add(alarm);
                                                     diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                                 }
@@ -690,7 +690,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                         msgError = Enumerates.activateErrorCode.other.ToString();
                                                         break;
                                                 }
-                                                Alarm alarm = NewAlarm(sign, dTModul, "DIA014", "Message Error", "Error", msgError);
+                                                Alarm alarm = NewAlarm(sign, module, "DIA014", "Message Error", "Error", msgError);
                                                 alarms.Add(alarm);
                                                 diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
                                             }
@@ -715,23 +715,23 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 diagnosticStatus = WellKnownVariableMessageSignStatusType.Warning;
                             }
 
-                            dTModul.LogicalStatus = (int)Enumerates.enumLogicalStatus.Activated;
-                            dTModul.DiagnosticStatus = (int)diagnosticStatus;
+                            module.LogicalStatus = (int)Enumerates.enumLogicalStatus.Activated;
+                            module.DiagnosticStatus = (int)diagnosticStatus;
                             Logger.Debug($"LogicStatus: SignId: {sign.SignId}. - DiagnoStatus: {diagnosticStatus.ToString("g")} - Number of alarms: {alarms.Count} - shortErrorStatus: {dmsParametersErrorStatus}", nameof(GetDiagnosticSign));
                         }
                         else
                         {
-                            dTModul.LogicalStatus = (int)Enumerates.enumLogicalStatus.Received;
-                            dTModul.DiagnosticStatus = (int)WellKnownVariableMessageSignStatusType.Unknown;
-                            dTModul.Messageid = -1;
+                            module.LogicalStatus = (int)Enumerates.enumLogicalStatus.Received;
+                            module.DiagnosticStatus = (int)WellKnownVariableMessageSignStatusType.Unknown;
+                            module.Messageid = -1;
                             sign.CurrentMessageId = -1;
                             sign.DesideredMessageId = -1;
                             if (sign.LastConfirmedActivateMsg < DateTime.Now.AddMinutes(-15))
                             {
-                                dTModul.DisplayedStatus = "";
+                                module.DisplayedStatus = "";
                             }
                         }
-                        SendDiagnosticStatus(sign, dTModul.DiagnosticStatus);
+                        SendDiagnosticStatus(sign, module.DiagnosticStatus);
                     }
                 }
                 catch (Exception ex)
