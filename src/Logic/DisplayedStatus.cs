@@ -21,7 +21,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
     {
         private readonly IUtils utils;
         private readonly IStatusCache statusCache;
-        private readonly INTCIP1203Config nTCIP1203Config;
+        private readonly INTCIP1203Config ntcip1203Config;
         private readonly ITaskDisplayedConfig taskDisplayedConfig;
         private readonly IMessageBroker messageBroker;
         private readonly ICommon common;
@@ -29,14 +29,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
         public DisplayedStatus(
             IUtils utils,
             IStatusCache statusCache,
-            INTCIP1203Config nTCIP1203Config,
+            INTCIP1203Config ntcip1203Config,
             ITaskDisplayedConfig taskDisplayedConfig,
             IMessageBroker messageBroker,
             ICommon common)
         {
             this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
             this.statusCache = statusCache ?? throw new ArgumentNullException(nameof(statusCache));
-            this.nTCIP1203Config = nTCIP1203Config ?? throw new ArgumentNullException(nameof(nTCIP1203Config));
+            this.ntcip1203Config = ntcip1203Config ?? throw new ArgumentNullException(nameof(ntcip1203Config));
             this.taskDisplayedConfig = taskDisplayedConfig ?? throw new ArgumentNullException(nameof(taskDisplayedConfig));
             this.messageBroker = messageBroker ?? throw new ArgumentNullException(nameof(messageBroker));
             this.common = common ?? throw new ArgumentNullException(nameof(common));
@@ -89,11 +89,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
             try
             {
-                DateTime DisplaytStatusCache = sign.Modules.Max(f => f.DisplayedStatusTime);
+                DateTime cachedDisplayedStatusTime = sign.Modules.Max(f => f.DisplayedStatusTime);
 
                 Parallel.ForEach(sign.Modules, module =>
                 {
-                    // 1) Get current buffer message and priority
+                    // Get current buffer message and priority
                     GetCurrentBufferMessageAndPriority(sign, module, out string messageMultiStringCurrentBufferToResolve, out int dmsMessageRunTimePriorityCurrentBuffer);
 
                     Logger.Debug($"SignId: {sign.SignId} " +
@@ -108,8 +108,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         string graphicToReplace = "";
                         common.GetTag("[g", ref graphicsToParse, ref graphicToReplace);
 
-                        var dict = graphicToReplace.Replace("[g", "").Replace("]", "").Split(',');
-                        var idGraphicPresentInTheMultistring = dict[0];
+                        var graphicTagParts = graphicToReplace.Replace("[g", "").Replace("]", "").Split(',');
+                        var idGraphicPresentInTheMultistring = graphicTagParts[0];
 
                         if (int.TryParse(idGraphicPresentInTheMultistring, out int value) && !graphicList.Contains(value))
                         {
@@ -117,7 +117,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         }
                     }
 
-                    if (module.SignModuleType == 2) //LIMITED_MODULE
+                    if (module.SignModuleType == (int)EnumSignModuleType.limited)
                     {
                         Logger.Debug($"Limited sign. SignId: {sign.SignId} " +
                             $"ModuleId {module.ModuleId}. " +
@@ -135,7 +135,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         foreach (int id in graphicList)
                         {
                             string name = "";
-                            utils.GetOID(module.Uri, sign.SnmpVersion, sign.ReadCommunity, "1.3.6.1.4.1.1206.4.2.3.10.6.1.3", null, id, out name);
+                            utils.GetOID(module.Uri, sign.SnmpVersion, sign.ReadCommunity, OIDLibrary.dmsGraphicName, null, id, out name);
 
                             if (name != null && name != String.Empty)
                             {
@@ -164,7 +164,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                     var rawCurrentBufferMessage = messageMultiStringCurrentBufferToResolve;
 
-                    // 4) Decode font to send to mimic
+                    // Decode font to send to mimic
                     var dict_found_fonts_in_rawCurrentBufferMessage = new Dictionary<string, string>();
                     while (rawCurrentBufferMessage.Contains("[fo"))
                     {
@@ -205,11 +205,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     }
                 });
 
-                DateTime DisplaytStatus = sign.Modules.Max(f => f.DisplayedStatusTime);
-                DateTime DisplaytStatusLastRefresh = sign.Modules.Max(f => f.DisplayedStatusLastRefresh);
+                DateTime displayedStatusTime = sign.Modules.Max(f => f.DisplayedStatusTime);
+                DateTime displayedStatusLastRefresh = sign.Modules.Max(f => f.DisplayedStatusLastRefresh);
 
                 List<Parameter> parameters = new List<Parameter>();
-                if ((DisplaytStatus > DisplaytStatusCache) || ((Clock.Now - DisplaytStatusLastRefresh).TotalSeconds > taskDisplayedConfig.IntervalRefreshDisplayedStatus ))
+                if ((displayedStatusTime > cachedDisplayedStatusTime) || ((Clock.Now - displayedStatusLastRefresh).TotalSeconds > taskDisplayedConfig.IntervalRefreshDisplayedStatus ))
                 {
                     foreach (var module in sign.Modules)
                     {
@@ -238,29 +238,29 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
             messageMultiStringCurrentBuffer = "";
             dmsMessageRunTimePriorityCurrentBuffer = -1;
 
-            Dictionary<string, string> listOIDs = null;
+            Dictionary<string, string> valuesFromSign = null;
             var timeout = false;
 
-            var oidstoretrieve = new List<string>();
-            oidstoretrieve.Add("1.3.6.1.4.1.1206.4.2.3.5.8.1.3.5.1");
-            oidstoretrieve.Add("1.3.6.1.4.1.1206.4.2.3.5.8.1.8.5.1");
+            var oidsToRetrieve = new List<string>();
+            oidsToRetrieve.Add(Mibs.strOID_dmsMessageMultiStringCurrentBuffer);
+            oidsToRetrieve.Add(Mibs.strOID_dmsMessageRunTimePriorityCurrentBuffer);
 
-            utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, oidstoretrieve, null, null, out listOIDs, out timeout);
-            if (listOIDs != null && listOIDs.Count > 0)
+            utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, oidsToRetrieve, null, null, out valuesFromSign, out timeout);
+            if (valuesFromSign != null && valuesFromSign.Count > 0)
             {
-                // 1) Get current buffer message and priority
-                messageMultiStringCurrentBuffer = listOIDs["1.3.6.1.4.1.1206.4.2.3.5.8.1.3.5.1"];
+                // Get current buffer message and priority
+                messageMultiStringCurrentBuffer = valuesFromSign[Mibs.strOID_dmsMessageMultiStringCurrentBuffer];
 
-                int.TryParse(listOIDs["1.3.6.1.4.1.1206.4.2.3.5.8.1.8.5.1"], out dmsMessageRunTimePriorityCurrentBuffer);
+                int.TryParse(valuesFromSign[Mibs.strOID_dmsMessageRunTimePriorityCurrentBuffer], out dmsMessageRunTimePriorityCurrentBuffer);
             }
             else //set errors
             {
-                module.LogicalStatus = 0;
+                module.LogicalStatus = (int)moduleLogicStatus.VMS_DOWN;
                 module.Messageid = -1;
                 sign.CurrentMessageId = -1;
                 sign.DesideredMessageId = -1;
 
-                if (sign.LastConfirmedActivateMsg < DateTime.Now.AddMinutes(-nTCIP1203Config.TimeoutToFlushVisStatusWhenDownInMinutes))
+                if (sign.LastConfirmedActivateMsg < DateTime.Now.AddMinutes(-ntcip1203Config.TimeoutToFlushVisStatusWhenDownInMinutes))
                 {
                     module.DisplayedStatus = "";
                 }

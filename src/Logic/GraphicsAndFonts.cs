@@ -11,14 +11,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 {
     public class GraphicsAndFonts : IGraphicsAndFonts
     {
-        private DMSGraphic dMSGraphic;
-        private DMSMessage dMSMessage;
+        private DMSGraphic dmsGraphic;
+        private DMSMessage dmsMessage;
         private readonly IStatusCache statusCache;
 
-        public GraphicsAndFonts(DMSGraphic dMSGraphic, DMSMessage dMSMessage, IStatusCache statusCache)
+        public GraphicsAndFonts(DMSGraphic dmsGraphic, DMSMessage dmsMessage, IStatusCache statusCache)
         {
-            this.dMSGraphic = dMSGraphic ?? throw new ArgumentNullException(nameof(dMSGraphic));
-            this.dMSMessage = dMSMessage ?? throw new ArgumentNullException(nameof(dMSMessage));
+            this.dmsGraphic = dmsGraphic ?? throw new ArgumentNullException(nameof(dmsGraphic));
+            this.dmsMessage = dmsMessage ?? throw new ArgumentNullException(nameof(dmsMessage));
             this.statusCache = statusCache ?? throw new ArgumentNullException(nameof(statusCache));
         }
 
@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                     try
                     {
-                        this.dMSGraphic.GetGraphicDefinitionGeneralInfo(module.Uri, sign.SnmpVersion, sign.ReadCommunity, out dmsGraphicMaxEntries, out dmsGraphicNumEntries, out dmsGraphicMaxSize, out availableGraphicMemory, out dmsGraphicBlockSize, out timeout);
+                        this.dmsGraphic.GetGraphicDefinitionGeneralInfo(module.Uri, sign.SnmpVersion, sign.ReadCommunity, out dmsGraphicMaxEntries, out dmsGraphicNumEntries, out dmsGraphicMaxSize, out availableGraphicMemory, out dmsGraphicBlockSize, out timeout);
                         module.ManageModuleTimeCommLoss(timeout);
 
                         Logger.Debug($"SignId: {sign.SignId}; ModuleId: {module.ModuleId}; dmsGraphicMaxEntries: {dmsGraphicMaxEntries}; dmsGraphicNumEntries: {dmsGraphicNumEntries}; dmsGraphicMaxSize: {dmsGraphicMaxSize}; availableGraphicMemory: {availableGraphicMemory}; dmsGraphicBlockSize: {dmsGraphicBlockSize}");
@@ -82,7 +82,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     if (dmsGraphicMaxEntries > 0)
                     {
                         StringBuilder outputString = new StringBuilder();
-                        Dictionary<int, GraphicData> dict_GraphicData = dMSGraphic.GetDmsGraphicEntries(module.Uri, module.DmsGraphicMaxEntries, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, out timeout, ref outputString);
+                        Dictionary<int, GraphicData> dict_GraphicData = dmsGraphic.GetDmsGraphicEntries(module.Uri, module.DmsGraphicMaxEntries, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, out timeout, ref outputString);
                         module.ManageModuleTimeCommLoss(timeout);
 
                         Logger.Debug($"{outputString.ToString()}");
@@ -140,7 +140,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                 Parallel.ForEach(sign.Modules, (module) => {
                     bool timeout = false;
 
-                    Dictionary<int, DmsFont> dict_dmsFonts = dMSMessage.GetDmsFonts(module.Uri, sign.SnmpVersion, sign.ReadCommunity, out timeout);
+                    Dictionary<int, DmsFont> dict_dmsFonts = dmsMessage.GetDmsFonts(module.Uri, sign.SnmpVersion, sign.ReadCommunity, out timeout);
 
                     if (module.Dict_dmsFontsPresentOnModule == null)
                     {
@@ -189,7 +189,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         module.Dict_dmsPermanentMsgEntriesPresentOnModule = new Dictionary<int, MessageData>();
                     }
 
-                    Dictionary<int, MessageData> dict_dmsPermanentMsgEntriesOnModule = this.dMSMessage.GetDmsPermanentMessageEntries(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity);
+                    Dictionary<int, MessageData> dict_dmsPermanentMsgEntriesOnModule = this.dmsMessage.GetDmsPermanentMessageEntries(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity);
 
                     if (dict_dmsPermanentMsgEntriesOnModule != null && dict_dmsPermanentMsgEntriesOnModule.Count > 0)
                     {
