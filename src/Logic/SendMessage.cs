@@ -17,26 +17,26 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
     public class SendMessage : ISendMessage
     {
 
-        private IDMSGraphic dMSGraphic;
-        private IDMSMessage dMSMessage;
-        private IDMSStatus dMSStatus;
+        private IDMSGraphic dmsGraphic;
+        private IDMSMessage dmsMessage;
+        private IDMSStatus dmsStatus;
         private IGraphicsAndFonts graphicsAndFonts;
         private readonly IUtils utils;
         private readonly IStatusCache statusCache;
         private readonly ISendMessageServiceConfig sendMessageServiceConfig;
-        private readonly INTCIP1203Config nTCIP1203Config;
+        private readonly INTCIP1203Config ntcip1203Config;
         private readonly ICommon common;
 
-        public SendMessage(IDMSGraphic dMSGraphic, IDMSMessage dMSMessage, IDMSStatus dMSStatus, IGraphicsAndFonts graphicsAndFonts, IUtils utils, IStatusCache statusCache, ISendMessageServiceConfig sendMessageServiceConfig, INTCIP1203Config nTCIP1203Config, IMessageBroker messageBroker, ICommon common)
+        public SendMessage(IDMSGraphic dmsGraphic, IDMSMessage dmsMessage, IDMSStatus dmsStatus, IGraphicsAndFonts graphicsAndFonts, IUtils utils, IStatusCache statusCache, ISendMessageServiceConfig sendMessageServiceConfig, INTCIP1203Config ntcip1203Config, IMessageBroker messageBroker, ICommon common)
         {
-            this.dMSGraphic = dMSGraphic ?? throw new ArgumentNullException(nameof(dMSGraphic));
-            this.dMSMessage = dMSMessage ?? throw new ArgumentNullException(nameof(dMSMessage));
-            this.dMSStatus = dMSStatus ?? throw new ArgumentNullException(nameof(dMSStatus));
+            this.dmsGraphic = dmsGraphic ?? throw new ArgumentNullException(nameof(dmsGraphic));
+            this.dmsMessage = dmsMessage ?? throw new ArgumentNullException(nameof(dmsMessage));
+            this.dmsStatus = dmsStatus ?? throw new ArgumentNullException(nameof(dmsStatus));
             this.graphicsAndFonts = graphicsAndFonts ?? throw new ArgumentNullException(nameof(graphicsAndFonts));
             this.utils = utils ?? throw new ArgumentNullException(nameof(utils));
             this.statusCache = statusCache ?? throw new ArgumentNullException(nameof(statusCache));
             this.sendMessageServiceConfig = sendMessageServiceConfig ?? throw new ArgumentNullException(nameof(sendMessageServiceConfig));
-            this.nTCIP1203Config = nTCIP1203Config ?? throw new ArgumentNullException(nameof(nTCIP1203Config));
+            this.ntcip1203Config = ntcip1203Config ?? throw new ArgumentNullException(nameof(ntcip1203Config));
             this.common = common ?? throw new ArgumentNullException(nameof(common));
         }
 
@@ -143,12 +143,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         int dmsMessageNumberToActivate = -1;
                         bool messageDefined = false;
 
-                        string ms, df;
-                        int ma, mb, mc, md;
-                        dMSMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.currentBuffer, 1, out ms, out df, out ma, out mb, out mc, out md);
-                        Logger.Debug($"SignId: {sign.SignId} module {module.ModuleId}. compare Des Multi {strModuleMessageMULTIString} with currentBuffer {ms}");
+                        string multiString, owner;
+                        int runTimePriority, beacon, pixelService, crc;
+                        dmsMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.currentBuffer, 1, out multiString, out owner, out runTimePriority, out beacon, out pixelService, out crc);
+                        Logger.Debug($"SignId: {sign.SignId} module {module.ModuleId}. compare Des Multi {strModuleMessageMULTIString} with currentBuffer {multiString}");
 
-                        if (ms != strModuleMessageMULTIString)
+                        if (multiString != strModuleMessageMULTIString)
                         {
                             if (module.SignModuleType == (int)EnumSignModuleType.limited)
                             {
@@ -159,13 +159,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 StringBuilder trace_parametersPatterns = new StringBuilder();
                                 trace_parametersPatterns.AppendLine($"SignId: {sign.SignId}; ModuleId: {module.ModuleId}");
 
-                                messageDefined = dMSMessage.DefineMessage(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, strModuleMessageMULTIString, nTCIP1203Config.MessageOwner, nTCIP1203Config.MessagePriority, nTCIP1203Config.MessageDuration, sendMessageServiceConfig.BypassCrc, out messageCRC, out dmsMessageNumberToActivate, ref trace_parametersPatterns);
+                                messageDefined = dmsMessage.DefineMessage(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, strModuleMessageMULTIString, ntcip1203Config.MessageOwner, ntcip1203Config.MessagePriority, ntcip1203Config.MessageDuration, sendMessageServiceConfig.BypassCrc, out messageCRC, out dmsMessageNumberToActivate, ref trace_parametersPatterns);
 
                                 if (sendMessageServiceConfig.SimulatedMode)
                                 {
-                                    string InvolvedOID;
-                                    bool error;
-                                    utils.SetOID_String(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, "1.3.6.1.4.1.1206.4.2.3.5.8.1.3", (int)EnumDmsMessageMemoryType.currentBuffer, 1, strModuleMessageMULTIString, strModuleMessageMULTIString, out InvolvedOID, out error);
+                                    string valueFromSign;
+                                    bool timeout;
+                                    utils.SetOID_String(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, OIDLibrary.dmsMessageMultiString, (int)EnumDmsMessageMemoryType.currentBuffer, 1, strModuleMessageMULTIString, strModuleMessageMULTIString, out valueFromSign, out timeout);
                                 }
 
                                 Logger.Debug(trace_parametersPatterns.ToString());
@@ -208,7 +208,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 StringBuilder trace_parametersPatterns = new StringBuilder();
                                 trace_parametersPatterns.AppendLine($"SignId: {sign.SignId}; ModuleId: {module.ModuleId}");
 
-                                dMSMessage.CheckAndSolveMaxPrioIssue(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, nTCIP1203Config.MessagePriority, ref trace_parametersPatterns);
+                                dmsMessage.CheckAndSolveMaxPrioIssue(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, ntcip1203Config.MessagePriority, ref trace_parametersPatterns);
 
                                 Logger.Debug(trace_parametersPatterns.ToString());
 
@@ -223,7 +223,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     //Activate message
                                     StringBuilder _txt = new StringBuilder();
                                     _txt.AppendLine($"SignId: {sign.SignId}; ModuleId: {module.ModuleId}");
-                                    if (!dMSMessage.ActivateMessage(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, nTCIP1203Config.MessageDuration, nTCIP1203Config.MessagePriority, definedMessage.DmsMessageNumberToActivate, (int)messageMemoryType, definedMessage.MessageCRC, ref _txt))
+                                    if (!dmsMessage.ActivateMessage(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, ntcip1203Config.MessageDuration, ntcip1203Config.MessagePriority, definedMessage.DmsMessageNumberToActivate, (int)messageMemoryType, definedMessage.MessageCRC, ref _txt))
                                     {
                                         activateMsgOnAllModules = false;
 
@@ -251,16 +251,16 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                                 //Check if MESSAGE_ERROR is present even with Des == Vis
                                 bool dmsActivationError;
-                                var ret = dMSStatus.GetDmsShortErrorStatus(module.Uri, sign.SnmpVersion, sign.ReadCommunity, out dmsActivationError);
+                                var ret = dmsStatus.GetDmsShortErrorStatus(module.Uri, sign.SnmpVersion, sign.ReadCommunity, out dmsActivationError);
                                 if (ret.isMessageErrorIncluded)
                                 {
-                                    string msgs, fn;
-                                    int msa, msb, msc, msd;
-                                    dMSMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.changeable, 1, out msgs, out fn, out msa, out msb, out msc, out msd);
+                                    string multiString, owner;
+                                    int runTimePriority, beacon, pixelService, crc;
+                                    dmsMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.changeable, 1, out multiString, out owner, out runTimePriority, out beacon, out pixelService, out crc);
 
                                     _txt.AppendLine($"Des == Vis but MESSAGE_ERROR is present, re-activate");
                                     //Activate message
-                                    if (!dMSMessage.ActivateMessage(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, nTCIP1203Config.MessageDuration, nTCIP1203Config.MessagePriority, 1, (int)EnumDmsMessageMemoryType.changeable, (ushort)msd, ref _txt))
+                                    if (!dmsMessage.ActivateMessage(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, ntcip1203Config.MessageDuration, ntcip1203Config.MessagePriority, 1, (int)EnumDmsMessageMemoryType.changeable, (ushort)crc, ref _txt))
                                     {
                                         activateMsgOnAllModules = false;
                                         module.alarm_DesiredMessageNotSet_ActivationFailed = true;
@@ -272,7 +272,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 }
                                 else
                                 {
-                                    if (!dMSMessage.SetDmsMessageTimeRemaining(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, nTCIP1203Config.MessageDuration))
+                                    if (!dmsMessage.SetDmsMessageTimeRemaining(module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, ntcip1203Config.MessageDuration))
                                     {
                                         activateMsgOnAllModules = false;
                                         RemoveMessageToSendForAllModules(sign);
@@ -318,7 +318,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
         }
         #endregion SetMessage
 
-        #region 2.2.9 Animations/Fonts/Graphics indexes search (ResolveGraphicIndexesOnLimitedSignModule)
+        #region Animations/Fonts/Graphics indexes search (ResolveGraphicIndexesOnLimitedSignModule)
         private string ResolveGraphicIndexesOnLimitedSignModule(SignDTO sign, ModuleMultiDTO module, String strModuleMessageMULTIString)
         {
             string strModuleMessageMULTIStringGraphicResolved = "";
@@ -355,9 +355,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                     if (int.TryParse(g.Replace(".bmp", "").Split(new char[] { '_' })[1], out int iGraphicIndexFound))
                     {
-                        string dmsMessageMultiString, fontName;
-                        int dmsMessageOwner, dmsMessagePriority, dmsMessageBeacon, dmsMessagePixelService;
-                        dMSMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.permanent, iGraphicIndexFound, out dmsMessageMultiString, out fontName, out dmsMessageOwner, out dmsMessagePriority, out dmsMessageBeacon, out dmsMessagePixelService);
+                        string dmsMessageMultiString, dmsMessageOwner;
+                        int dmsMessageRunTimePriority, dmsMessageBeacon, dmsMessagePixelService, dmsMessageCRC;
+                        dmsMessage.GetDmsMessageData(module.Uri, sign.SnmpVersion, sign.ReadCommunity, EnumDmsMessageMemoryType.permanent, iGraphicIndexFound, out dmsMessageMultiString, out dmsMessageOwner, out dmsMessageRunTimePriority, out dmsMessageBeacon, out dmsMessagePixelService, out dmsMessageCRC);
                         strModuleMessageMULTIStringGraphicResolved = dmsMessageMultiString;
                     }
                 }
@@ -370,9 +370,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
             return strModuleMessageMULTIStringGraphicResolved;
         }
-        #endregion 2.2.9 Animations/Fonts/Graphics indexes search (ResolveGraphicIndexesOnLimitedSignModule)
+        #endregion Animations/Fonts/Graphics indexes search (ResolveGraphicIndexesOnLimitedSignModule)
 
-        #region 2.2.9 Animations/Fonts/Graphics indexes search (ResolveGraphicIndexes)
+        #region Animations/Fonts/Graphics indexes search (ResolveGraphicIndexes)
         private string ResolveGraphicIndexes(SignDTO sign, ModuleMultiDTO module, String strModuleMessageMULTIString)
         {
             string strModuleMessageMULTIStringGraphicResolved = "";
@@ -402,7 +402,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         StringBuilder trace_getGraphicFlagFile_All = new StringBuilder();
 
                         int retCode_UploadError = -1;
-                        var retValues = dMSGraphic.UploadMissingImage(sign.SignId, module.ModuleId, module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, sendMessageServiceConfig.PictogramsFilesLocation, listGraphicName[i], module.DmsGraphicBlockSize, module.Dict_dmsGraphicEntriesPresentOnModule, sendMessageServiceConfig.BypassCrc, ref strModuleMessageMULTIStringGraphicResolved, ref listIndexForbiddenForUpload, ref trace_getGraphicFlagFile_All, sendMessageServiceConfig.SimulatedMode, out bool isForbiddenForceDownload, ref retCode_UploadError);
+                        var retValues = dmsGraphic.UploadMissingImage(sign.SignId, module.ModuleId, module.Uri, sign.SnmpVersion, sign.ReadCommunity, sign.WriteCommunity, sendMessageServiceConfig.PictogramsFilesLocation, listGraphicName[i], module.DmsGraphicBlockSize, module.Dict_dmsGraphicEntriesPresentOnModule, sendMessageServiceConfig.BypassCrc, ref strModuleMessageMULTIStringGraphicResolved, ref listIndexForbiddenForUpload, ref trace_getGraphicFlagFile_All, sendMessageServiceConfig.SimulatedMode, out bool timeout, ref retCode_UploadError);
 
                         if (retValues != null)
                         {
@@ -503,15 +503,15 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                             Logger.Debug($"SignId: {sign.SignId}. ModuleId {module.ModuleId}. Graphic '{graphicNameToFind}' is present on internal module ({graphicFound.dmsGraphicName}) graphic dictionary. Check on module at position {graphicFound.dmsGraphicIndex}");
 
                             //Get graphic CRCs
-                            Stopwatch stopWatch_1203_1 = Stopwatch.StartNew();
-                            int bitmapCrc_Calc_on_ProxyFolder, bitmapCrc_Read_from_DMSGraphicIndexInProxyFolder, bitmapCrc_Read_from_DMSGraphicIndexInDmsModuleFileSystem;
-                            dMSGraphic.GetGraphicsCRCs(sendMessageServiceConfig.PictogramsFilesLocation, graphicNameToFind, graphicFound.dmsGraphicIndex, dmsGraphicBlockSize, out bitmapCrc_Calc_on_ProxyFolder, out bitmapCrc_Read_from_DMSGraphicIndexInProxyFolder, out bitmapCrc_Read_from_DMSGraphicIndexInDmsModuleFileSystem);
-                            stopWatch_1203_1.Stop();
-                            long elapsedMs_to_calculate_crc_for_one_graphic_file = stopWatch_1203_1.ElapsedMilliseconds;
+                            Stopwatch stopWatch = Stopwatch.StartNew();
+                            int calculatedCrc16_X25, calculatedCrc16_X25BlockFilledWithZero, calculatedCrcCrc16_CCITTFalse;
+                            dmsGraphic.GetGraphicsCRCs(sendMessageServiceConfig.PictogramsFilesLocation, graphicNameToFind, graphicFound.dmsGraphicIndex, dmsGraphicBlockSize, out calculatedCrc16_X25, out calculatedCrc16_X25BlockFilledWithZero, out calculatedCrcCrc16_CCITTFalse);
+                            stopWatch.Stop();
+                            long elapsedMs_to_calculate_crc_for_one_graphic_file = stopWatch.ElapsedMilliseconds;
                             Logger.Debug($"SignId: {sign.SignId}; moduleId: {module.ModuleId}, elapsed time(ms): {elapsedMs_to_calculate_crc_for_one_graphic_file}");
 
                             StringBuilder trace_isAlreadyStored = new StringBuilder();
-                            bool isAlreadyStored = dMSGraphic.IsGraphicAlreadyStored(module.Uri, sign.SnmpVersion, sign.ReadCommunity, graphicFound.dmsGraphicIndex, graphicFound.dmsGraphicNumber, graphicNameToFind, bitmapCrc_Calc_on_ProxyFolder, bitmapCrc_Read_from_DMSGraphicIndexInProxyFolder, bitmapCrc_Read_from_DMSGraphicIndexInDmsModuleFileSystem, out isResolveProcedureOK, ref trace_isAlreadyStored);
+                            bool isAlreadyStored = dmsGraphic.IsGraphicAlreadyStored(module.Uri, sign.SnmpVersion, sign.ReadCommunity, graphicFound.dmsGraphicIndex, graphicFound.dmsGraphicNumber, graphicNameToFind, calculatedCrc16_X25, calculatedCrc16_X25BlockFilledWithZero, calculatedCrcCrc16_CCITTFalse, out isResolveProcedureOK, ref trace_isAlreadyStored);
                             Logger.Debug(trace_isAlreadyStored.ToString());
 
                             if (isAlreadyStored)
@@ -561,9 +561,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
             return strModuleMessageMULTIStringGraphicResolved;
         }
         #endregion ResolveGraphicIndexes - ResolveGraphicIndexesWithExistingGraphics
-        #endregion 2.2.9 Animations/Fonts/Graphics indexes search (ResolveGraphicIndexes)
+        #endregion Animations/Fonts/Graphics indexes search (ResolveGraphicIndexes)
 
-        #region 2.2.9 Animations/Fonts/Graphics indexes search (ResolveFontIndexes)
+        #region Animations/Fonts/Graphics indexes search (ResolveFontIndexes)
         private string ResolveFontIndexes(SignDTO sign, ModuleMultiDTO module, String strModuleMessageMULTIString)
         {
             string strModuleMessageMULTIStringGraphicResolved = "";
@@ -596,18 +596,18 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                         common.GetTag("[fo#", ref strModuleMessageMULTIStringGraphicResolved, ref tagToReplace);
 
-                        var pp = tagToReplace.Replace("[fo#", "");
+                        var fontNameAndHeight = tagToReplace.Replace("[fo#", "");
 
-                        pp = pp.Remove(pp.LastIndexOf("#"));
+                        fontNameAndHeight = fontNameAndHeight.Remove(fontNameAndHeight.LastIndexOf("#"));
 
-                        if (!dict_FONT_FontId_Replacement.ContainsKey(pp))
+                        if (!dict_FONT_FontId_Replacement.ContainsKey(fontNameAndHeight))
                         {
                             string fontName = "";
                             int fontHeight = -1;
 
                             try
                             {
-                                String[] listFontParameters = pp.Split('|');
+                                String[] listFontParameters = fontNameAndHeight.Split('|');
                                 fontName = listFontParameters[0];
                                 int.TryParse(listFontParameters[1], out fontHeight);
                             }
@@ -620,7 +620,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 iFontIndex = module.Dict_dmsFontsPresentOnModule.Where(f => f.Value.fontName == fontName && f.Value.fontHeight == fontHeight).First().Key;
                             }
 
-                            dict_FONT_FontId_Replacement.Add("#" + pp + "#", iFontIndex);
+                            dict_FONT_FontId_Replacement.Add("#" + fontNameAndHeight + "#", iFontIndex);
                         }
                     }
 
@@ -640,7 +640,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
             return strModuleMessageMULTIStringGraphicResolved;
         }
-        #endregion 2.2.9 Animations/Fonts/Graphics indexes search (ResolveFontIndexes)
+        #endregion Animations/Fonts/Graphics indexes search (ResolveFontIndexes)
 
         #region PermanentDefineMsg
         private bool RetrievePermanentMessageData(SignDTO sign, ModuleMultiDTO module, String strSignMessageMULTIString, out ushort messageCRC, out int dmsMessageNumberToActivate)
@@ -680,27 +680,27 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
             try
             {
-                String numberOfDefinedMessages_OK;
-                utils.GetOID(module.Uri, sign.SnmpVersion, sign.ReadCommunity, "1.3.6.1.4.1.1206.4.2.3.5.1.0", null, null, out numberOfDefinedMessages_OK);
+                String numberOfDefinedMessages;
+                utils.GetOID(module.Uri, sign.SnmpVersion, sign.ReadCommunity, OIDLibrary.dmsNumPermanentMsg, null, null, out numberOfDefinedMessages);
 
-                int definedMessages = int.Parse(numberOfDefinedMessages_OK);
+                int definedMessages = int.Parse(numberOfDefinedMessages);
 
-                Boolean invalidArgument_OK = false;
+                Boolean timeout = false;
                 for (int loop = 1; loop <= definedMessages; loop++)
                 {
                     //Get all message information
                     Dictionary<string, string> dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES = new Dictionary<string, string>();
 
-                    List<string> m1 = new List<string>();
-                    m1.Add("1.3.6.1.4.1.1206.4.2.3.5.8.1.2");
-                    m1.Add("1.3.6.1.4.1.1206.4.2.3.5.8.1.3");
+                    List<string> oids = new List<string>();
+                    oids.Add(OIDLibrary.dmsMessageNumber);
+                    oids.Add(OIDLibrary.dmsMessageMultiString);
 
-                    utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, m1, (int)EnumDmsMessageMemoryType.permanent, loop, out dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES, out invalidArgument_OK);
+                    utils.GetOIDs(module.Uri, sign.SnmpVersion, sign.ReadCommunity, oids, (int)EnumDmsMessageMemoryType.permanent, loop, out dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES, out timeout);
 
-                    int dmsMessageNumber = int.Parse(dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES[$"1.3.6.1.4.1.1206.4.2.3.5.8.1.2.{(int)EnumDmsMessageMemoryType.permanent}.{loop}"]);
-                    var multiChange = dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES[$"1.3.6.1.4.1.1206.4.2.3.5.8.1.3.{(int)EnumDmsMessageMemoryType.permanent}.{loop}"];
+                    int dmsMessageNumber = int.Parse(dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES[$"{OIDLibrary.dmsMessageNumber}.{(int)EnumDmsMessageMemoryType.permanent}.{loop}"]);
+                    var dmsMessageMultiString = dmsMessageMemoryType_dmsMessageNumber_dmsMessageMultiString_VALUES[$"{OIDLibrary.dmsMessageMultiString}.{(int)EnumDmsMessageMemoryType.permanent}.{loop}"];
 
-                    if (multiChange == strSignMessageMULTIString)
+                    if (dmsMessageMultiString == strSignMessageMULTIString)
                     {
                         //Obtain msg
                         dmsPermanentMessageNumber = dmsMessageNumber;
@@ -723,7 +723,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
             try
             {
                 string dmsMessageCRCString;
-                utils.GetOID(module.Uri, sign.SnmpVersion, sign.ReadCommunity, "1.3.6.1.4.1.1206.4.2.3.5.8.1.5", (int)dmsMessagememoryType, iDmsMessageNumber, out dmsMessageCRCString);
+                utils.GetOID(module.Uri, sign.SnmpVersion, sign.ReadCommunity, Mibs.strOID_dmsMessageCRC, (int)dmsMessagememoryType, iDmsMessageNumber, out dmsMessageCRCString);
 
                 return ushort.Parse(dmsMessageCRCString);
             }
