@@ -68,18 +68,18 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                     /// PARAMETERS ERROR STATUS
                     List<string> listOIDs = new List<string>();
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.7.1.0");   // shortErrorStatus
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.7.16.0");   // climate control rows
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.7.35.0");   // temperature sensor rows
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.7.29.0");   // light sensor rows
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.7.32.0");   // humidity sensor rows
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.6.0");      // doorOpen
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.7.1.0");      // brightnessAutomatic
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.7.6.0");      // manualLevel
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.7.5.0");      // maintenanceBrightnessLevel
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.6.1.0");      // controlMode
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.3.9.7.10.0");   // activateMsgError
-                    listOIDs.Add("1.3.6.1.4.1.1206.4.2.6.7.3.1.5.3.1");   // backlight mode
+                    listOIDs.Add(Mibs.strOID_shortErrorStatus);
+                    listOIDs.Add(Mibs.strOID_dmsClimateCtrlNumRows);
+                    listOIDs.Add(Mibs.strOID_dmsTempSensorNumRows);
+                    listOIDs.Add(Mibs.strOID_dmsLightSensorNumRows);
+                    listOIDs.Add(Mibs.strOID_dmsHumiditySensorNumRows);
+                    listOIDs.Add(Mibs.strOID_dmsStatDoorOpen);
+                    listOIDs.Add(Mibs.strOID_dmsIllumControl);
+                    listOIDs.Add(Mibs.strOID_dmsIllumManLevel);
+                    listOIDs.Add(Mibs.strOID_dmsIllumBrightLevelStatus);
+                    listOIDs.Add(Mibs.strOID_dmsControlMode);
+                    listOIDs.Add(Mibs.strOID_dmsControllerErrorStatus);
+                    listOIDs.Add(OIDLibrary.auxIOv2PortValue);   // backlight mode
 
                     Dictionary<string, string> dmsParametersOIDs = null;
                     bool CommError = false;
@@ -114,7 +114,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     // a module that doesn't answer is reported Unknown, as one that answers without its status
                     {
                         //PARAMETERS ERROR STATUS
-                        if (dmsParametersOIDs != null && dmsParametersOIDs.Count > 0 && int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.1.0"], out dmsParametersErrorStatus))
+                        if (dmsParametersOIDs != null && dmsParametersOIDs.Count > 0 && int.TryParse(dmsParametersOIDs[Mibs.strOID_shortErrorStatus], out dmsParametersErrorStatus))
                         {
                             if (dmsParametersErrorStatus >= 0)
                             {
@@ -131,10 +131,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 error_door = (dmsParametersErrorStatus & 0b00100000_00000000) > 0;
                                 error_humidity = (dmsParametersErrorStatus & 0b01000000_00000000) > 0;
 
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.7.1.0"], out brightnessAutomatic);              // brightnessAutomatic
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.7.6.0"], out manualLevel);                      // manualLevel
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.7.5.0"], out maintenanceBrightnessLevel);       // maintenanceBrightnessLevel
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.6.7.3.1.5.3.1"], out dmsRgbBacklightMode);           // for self test, if backlight mode is 12--> is on--> show heatingSystem=1
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsIllumControl], out brightnessAutomatic);              // brightnessAutomatic
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsIllumManLevel], out manualLevel);                      // manualLevel
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsIllumBrightLevelStatus], out maintenanceBrightnessLevel);       // maintenanceBrightnessLevel
+                                int.TryParse(dmsParametersOIDs[OIDLibrary.auxIOv2PortValue], out dmsRgbBacklightMode);           // for self test, if backlight mode is 12--> is on--> show heatingSystem=1
                                 if (brightnessAutomatic == (int)Enumerates.enumBrightnessAutomatic.L2)
                                 {
                                     status.brightnessAutoMode = ((int)Enumerates.enumBrightnessAutoMode.Automatico).ToString();
@@ -164,12 +164,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     status.doorStatus = Enumerates.enumDoorStatus.CLOSED.ToString();
                                 }
 
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.6.1.0"], out controlMode);                                       // controlMode
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.10.0"], out dmsControllerErrorStatus);
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.16.0"], out dmsClimateCtrlStatus_Cnt);
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.35.0"], out dmsTempSensorStatus_Cnt);
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.29.0"], out dmsLightSensorStatus_Cnt);
-                                int.TryParse(dmsParametersOIDs["1.3.6.1.4.1.1206.4.2.3.9.7.32.0"], out dmsHumiditySensorErrorStatus_Cnt);
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsControlMode], out controlMode);                                       // controlMode
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsControllerErrorStatus], out dmsControllerErrorStatus);
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsClimateCtrlNumRows], out dmsClimateCtrlStatus_Cnt);
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsTempSensorNumRows], out dmsTempSensorStatus_Cnt);
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsLightSensorNumRows], out dmsLightSensorStatus_Cnt);
+                                int.TryParse(dmsParametersOIDs[Mibs.strOID_dmsHumiditySensorNumRows], out dmsHumiditySensorErrorStatus_Cnt);
 
                                 if (module.alarm_MessageWithHighPrioFromOtherSource)
                                 {
@@ -233,7 +233,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 {
                                     for (int i = 1; i <= dmsLightSensorStatus_Cnt; i++)
                                     {
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.30.1.4." + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsLightSensorStatus + i.ToString().Trim());
                                     }
                                 }
 
@@ -242,12 +242,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     Logger.Debug($"SignId: {module.SignId} ModuleId {module.ModuleId} uri: {module.Uri}: TemperatureWarningIncluded", nameof(GetDiagnosticSign));
                                     for (int i = 1; i <= dmsTempSensorStatus_Cnt; i++)
                                     {
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.36.1.8." + i.ToString().Trim());
-                                        listErrorOids.Add(".1.3.6.1.4.1.1206.4.2.3.9.7.36.1.2." + i.ToString().Trim());
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.36.1.3." + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsTempSensorStatus + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsTempSensorDescription + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsTempSensorCurrentReading + i.ToString().Trim());
 
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.36.1.4." + i.ToString().Trim());
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.36.1.6." + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsTempSensorHighWarningTemperature + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsTempSensorHighCriticalTemperature + i.ToString().Trim());
                                     }
                                 }
 
@@ -255,7 +255,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 {
                                     for (int i = 1; i <= dmsClimateCtrlStatus_Cnt; i++)
                                     {
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.17.1.4." + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsClimateCtrlErrorStatus + i.ToString().Trim());
                                     }
                                 }
 
@@ -263,26 +263,26 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 {
                                     for (int i = 1; i <= dmsHumiditySensorErrorStatus_Cnt; i++)
                                     {
-                                        listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.33.1.4." + i.ToString().Trim());
+                                        listErrorOids.Add(Mibs.strOID_dmsHumiditySensorStatus + i.ToString().Trim());
                                     }
                                 }
 
                                 if (error_door)
                                 {
-                                    listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.6.0");
+                                    listErrorOids.Add(Mibs.strOID_dmsStatDoorOpen);
                                 }
 
                                 if (error_pixel)
                                 {
-                                    listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.19.0");
-                                    listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.9.7.20.0");
-                                    listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.2.4.0");
-                                    listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.2.3.0");
+                                    listErrorOids.Add(Mibs.strOID_dmsPixelFailureTestRows);
+                                    listErrorOids.Add(Mibs.strOID_dmsPixelFailureMessageRows);
+                                    listErrorOids.Add(Mibs.strOID_getSignMaxWidth);
+                                    listErrorOids.Add(Mibs.strOID_getSignMaxHeight);
                                 }
 
                                 if (error_message)
                                 {
-                                    listErrorOids.Add("1.3.6.1.4.1.1206.4.2.3.6.17.0");
+                                    listErrorOids.Add(Mibs.strOID_dmsActivateMsgError);
                                 }
 
                                 //COMMERROR
@@ -369,7 +369,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     {
                                         for (int auxCntTemp = 1; auxCntTemp <= dmsLightSensorStatus_Cnt; auxCntTemp++)
                                         {
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.9.7.30.1.4." + auxCntTemp.ToString();
+                                            curOid = Mibs.strOID_dmsLightSensorStatus + auxCntTemp.ToString();
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -393,7 +393,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     //DOOR
                                     if (error_door)
                                     {
-                                        curOid = "1.3.6.1.4.1.1206.4.2.3.9.6.0";
+                                        curOid = Mibs.strOID_dmsStatDoorOpen;
                                         auxString = dmsParametersOIDs[curOid];
                                         if (!string.IsNullOrEmpty(auxString))
                                         {
@@ -411,7 +411,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     {
                                         for (int auxCntTemp = 1; auxCntTemp <= dmsHumiditySensorErrorStatus_Cnt; auxCntTemp++)
                                         {
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.9.7.33.1.4." + auxCntTemp.ToString();
+                                            curOid = Mibs.strOID_dmsHumiditySensorStatus + auxCntTemp.ToString();
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -439,14 +439,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                         {
                                             string curTempSensorIndex = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.2." + auxCntTemp.ToString();
                                             string curTempSensorStatusDescr = dmsParametersOIDs[curTempSensorIndex];
-                                            string curTempSensorStatusOid = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.8." + auxCntTemp.ToString();
+                                            string curTempSensorStatusOid = Mibs.strOID_dmsTempSensorStatus + auxCntTemp.ToString();
                                             string curTempSensorStatus = dmsParametersOIDs[curTempSensorStatusOid];
-                                            string curCurrentTempOid = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.3." + auxCntTemp.ToString();
+                                            string curCurrentTempOid = Mibs.strOID_dmsTempSensorCurrentReading + auxCntTemp.ToString();
                                             string curCurrentTemp = dmsParametersOIDs[curCurrentTempOid];
-                                            string curHighCriticalSettingOid = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.6." + auxCntTemp.ToString();
+                                            string curHighCriticalSettingOid = Mibs.strOID_dmsTempSensorHighCriticalTemperature + auxCntTemp.ToString();
                                             string curHighCriticalSetting = dmsParametersOIDs[curHighCriticalSettingOid];
-                                            string curHighWaarningSettingOid = "1.3.6.1.4.1.1206.4.2.3.9.7.36.1.4." + auxCntTemp.ToString();
-                                            string curHighWaarningSetting = dmsParametersOIDs[curHighWaarningSettingOid];
+                                            string curHighWarningSettingOid = Mibs.strOID_dmsTempSensorHighWarningTemperature + auxCntTemp.ToString();
+                                            string curHighWarningSetting = dmsParametersOIDs[curHighWarningSettingOid];
 
                                             /// WARNING
                                             if (!string.IsNullOrEmpty(curTempSensorStatus))
@@ -468,15 +468,15 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                             }
 
                                             /// HigWarningTemp
-                                            if (!string.IsNullOrEmpty(curCurrentTemp) && !string.IsNullOrEmpty(curHighWaarningSetting))
+                                            if (!string.IsNullOrEmpty(curCurrentTemp) && !string.IsNullOrEmpty(curHighWarningSetting))
                                             {
                                                 try
                                                 {
                                                     int curCurrentTempInt = int.Parse(curCurrentTemp);
-                                                    int curHighWaarningSettingInt = int.Parse(curHighWaarningSetting);
-                                                    if (curCurrentTempInt >= curHighWaarningSettingInt)
+                                                    int curHighWarningSettingInt = int.Parse(curHighWarningSetting);
+                                                    if (curCurrentTempInt >= curHighWarningSettingInt)
                                                     {
-                                                        string temperatureSensorDescr = $"Temperature sensor {curTempSensorStatusDescr} High Temperature Warning {curCurrentTempInt} >= {curHighWaarningSettingInt}";
+                                                        string temperatureSensorDescr = $"Temperature sensor {curTempSensorStatusDescr} High Temperature Warning {curCurrentTempInt} >= {curHighWarningSettingInt}";
                                                         Alarm alarm = NewAlarm(sign, module, "DIA008", temperatureSensorDescr, "Temperature sensor unit", auxCntTemp.ToString());
                                                         alarms.Add(alarm);
                                                         diagnosticStatus = SwitchToNewStatusIfIsMoreSerious(diagnosticStatus, WellKnownVariableMessageSignStatusType.Warning);
@@ -517,7 +517,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     {
                                         for (int auxCntTemp = 1; auxCntTemp <= dmsClimateCtrlStatus_Cnt; auxCntTemp++)
                                         {
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.9.7.17.1.4." + auxCntTemp.ToString();
+                                            curOid = Mibs.strOID_dmsClimateCtrlErrorStatus + auxCntTemp.ToString();
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -551,7 +551,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                             int dmsSignMaxWidth = -1;
                                             int dmsSignMaxHeight = -1;
 
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.9.7.19.0";
+                                            curOid = Mibs.strOID_dmsPixelFailureTestRows;
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -566,7 +566,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 }
                                             }
 
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.9.7.20.0";
+                                            curOid = Mibs.strOID_dmsPixelFailureMessageRows;
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -582,7 +582,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 }
                                             }
                                             //WIDTH
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.2.4.0";
+                                            curOid = Mibs.strOID_getSignMaxWidth;
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -593,7 +593,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                                 }
                                             }
                                             //HEIGTH
-                                            curOid = "1.3.6.1.4.1.1206.4.2.3.2.3.0";
+                                            curOid = Mibs.strOID_getSignMaxHeight;
                                             auxString = dmsParametersOIDs[curOid];
                                             if (!string.IsNullOrEmpty(auxString))
                                             {
@@ -644,7 +644,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     //ACTIVATE MSG ERROR
                                     if (error_message)
                                     {
-                                        curOid = "1.3.6.1.4.1.1206.4.2.3.6.17.0";
+                                        curOid = Mibs.strOID_dmsActivateMsgError;
                                         auxString = dmsParametersOIDs[curOid];
                                         if (!string.IsNullOrEmpty(auxString))
                                         {
