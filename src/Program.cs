@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
-using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter
 {

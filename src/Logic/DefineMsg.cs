@@ -1,5 +1,3 @@
-using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.DTO;
-
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 {
     public class DefineMsg

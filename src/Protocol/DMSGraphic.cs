@@ -90,7 +90,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                         out int dmsGraphicNumber,
                                         out int dmsGraphicID,
                                         out bool timeout,
-                                        ref System.Text.StringBuilder sb)
+                                        ref StringBuilder sb)
         {
             timeout = false;
             dmsGraphicName = null;
@@ -156,7 +156,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                                                  SnmpVersion snmpVersion,
                                                                  string sNMPReadCommunity,
                                                                  string sNMPWriteCommunity,
-                                                                 out bool timeout, ref System.Text.StringBuilder sb)
+                                                                 out bool timeout, ref StringBuilder sb)
         {
             timeout = false;
 
@@ -264,7 +264,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                             int calculatedCrc16_X25BlockFilledWithZero,
                                             int calculatedCrcCrc16_CCITTFalse,
                                             out bool isCheckProcedureOK,
-                                            ref System.Text.StringBuilder sb)
+                                            ref StringBuilder sb)
         {
             bool alreadyStored = false;
             isCheckProcedureOK = true;
@@ -328,7 +328,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                      int dmsGraphicBlockSize,
                                      bool bypassCrc,
                                      out int calculatedCRC,
-                                     ref System.Text.StringBuilder sbLogger,
+                                     ref StringBuilder sbLogger,
                                      bool simulatedMode,
                                      out bool timeout)
         {
@@ -567,7 +567,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             calculatedCrc16_X25BlockFilledWithZero = -1;
             calculatedCrcCrc16_CCITTFalse = -1;
 
-            System.Drawing.Image imageToUpload = null;
+            Image imageToUpload = null;
             var completePictogramFileLocation = System.IO.Path.Combine(pictogramsFilesLocation, dmsGraphicNameToUse);
             try
             {
@@ -632,7 +632,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                                bool bypassCrc,
                                                ref string strMultiStringToBeResolved,
                                                ref List<int> listIndexForbiddenForUpload,
-                                               ref System.Text.StringBuilder sbLogger,
+                                               ref StringBuilder sbLogger,
                                                bool simulatedMode,
                                                out bool timeout,
                                                ref int dmsGraphicIndexToUse)
@@ -665,7 +665,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 
             try
             {
-                System.Drawing.Image imageToUpload = null;
+                Image imageToUpload = null;
                 var completePictogramFileLocation = System.IO.Path.Combine(pictogramsFilesLocation, dmsGraphicNameToUse);
                 sbLogger.AppendLine(string.Format("completePictogramFileLocation(): {0}", completePictogramFileLocation));
                 try
@@ -978,7 +978,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                       bool bypassCrc,
                                       out int calculatedCrc,
                                       out string algoUsed,
-                                      ref System.Text.StringBuilder sbLogger)
+                                      ref StringBuilder sbLogger)
         {
             calculatedCrc = -1;
             bool resultOfCrcCalculation = false;
@@ -1050,7 +1050,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
                                               string sNMPReadCommunity,
                                               Dictionary<int, GraphicData> dict_swmGraphicsPresentOnModule,
                                               ref List<int> listIndexForbiddenForUpload,
-                                              ref System.Text.StringBuilder sbLogger)
+                                              ref StringBuilder sbLogger)
         {
             sbLogger.AppendLine("SelectDmsGraphicEntryToUse()");
 

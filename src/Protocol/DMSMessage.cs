@@ -186,7 +186,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 				out string displayedMessageString, out string displayedMessageOwner,out int displayedMessagePriority,out int dmsMessageBeacon,
 				out int dmsMessagePixelService, out int dmsMessageCRC);
 
-				#region Part 1: Change priority for overflow to set
+				#region Change priority for overflow to set
 				// if displayed message is blank onlt and signManagerPriority is not set to max(255) accordingly to our specs
 				// then after command finished, increase the signManager message priority with 255 if message is blank. That was the purpose of this code
 				if(displayedMessageString == "" && displayedMessagePriority > signManagerMessagePriority){
