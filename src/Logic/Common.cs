@@ -27,7 +27,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                 intPos2 = strInput.IndexOf("]", intPos);
                 strTag = strInput.Substring(intPos, intPos2 - intPos + 1);
                 strShort = strInput.Substring(intPos);
-                strShort = strShort.Replace(strTag, "");
+                strShort = strShort.Substring(strTag.Length);
                 if (strInput != "" && intPos < strInput.Length)
                 {
                     strTemp = strInput.Remove(intPos);
