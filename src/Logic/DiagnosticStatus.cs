@@ -433,7 +433,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                     }
 
                                     //TEMP
-                                    if (error_temperature && dmsTempSensorStatus_Cnt > 0)
+                                    if ((error_temperature || error_criticalTemperature) && dmsTempSensorStatus_Cnt > 0)
                                     {
                                         for (int auxCntTemp = 1; auxCntTemp <= dmsTempSensorStatus_Cnt; auxCntTemp++)
                                         {
