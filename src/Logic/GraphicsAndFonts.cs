@@ -5,6 +5,7 @@ using Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
@@ -32,8 +33,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                     this.GetGraphicAndFonts(sign);
                     statusCache.AddOrUpdateSign(sign.SignId, sign);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logger.Error($"###ERROR SignId: {sign.SignId}; {ex.Message} - {ex.InnerException}");
                 }
             });
 
@@ -54,6 +56,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
         public bool CheckWorkingDmsGraphicEntriesOnModules(SignDTO sign)
         {
             bool checkDone = false;
+            int modulesWithCompleteList = 0;
             try
             {
                 Parallel.ForEach(sign.Modules, (module) => {
@@ -104,7 +107,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
 
                             if (module.Dict_dmsGraphicEntriesPresentOnModule.Count == dmsGraphicMaxEntries)
                             {
-                                checkDone = true;
+                                Interlocked.Increment(ref modulesWithCompleteList);
                             }
                             else
                             {
@@ -122,6 +125,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                         }
                     }
                 });
+                checkDone = modulesWithCompleteList == sign.Modules.Count;
             }
             catch (Exception ex)
             {
