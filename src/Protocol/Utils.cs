@@ -464,7 +464,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
             {
                 string val;
                 res |= GetOID(moduleUri, snmpVersion, readCommunity, oid, messageMemoryType, oidIndex, out val);
-                valuesFromSign.Add(oid, val);
+                valuesFromSign.Add(SetCompleteOid(oid, messageMemoryType, oidIndex), val);
             }
 
             return res;
