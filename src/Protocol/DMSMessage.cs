@@ -320,8 +320,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Protocol
 					// On 100r4 crc is calculated by crc16_ccitt
 					calculatedCrc = CalculateMessageCrc16_CCITTFalse(strMultiString,dmsMessageBeacon,dmsMessagePixelService);	
 					if(calculatedCrc != dmsMessageCRC){
-						calculatedCrc = -1;
 						sbLog.AppendLine(string.Format("###WARN VerifyMessageCRC(): CRC calculation failed. Expected crc was {0}, calculated crc is {1}",dmsMessageCRC, calculatedCrc));
+						calculatedCrc = -1;
 					}else{
 						res = true;
 						sbLog.AppendLine(string.Format("VerifyMessageCRC(): CRC from sign {0}; CRC calculated {1}, Verified with Crc16_CCITTFalse",dmsMessageCRC, calculatedCrc));
