@@ -532,6 +532,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1203Adapter.Logic
                                 {
                                     graphicsAndFonts.CheckWorkingDmsGraphicEntriesOnModules(sign);
                                 }
+                                else
+                                {
+                                    break;
+                                }
                             }
                         }
                         else
